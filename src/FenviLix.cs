@@ -63,7 +63,7 @@ namespace Resto.Front.Api.FenviLix
         private readonly IPluginContextService _pluginContextService;
         private readonly IPaymentService _paymentService;
         private readonly IPridaRoService _pridaRoService;
-        private readonly IServiceCollection _pluginServices;
+        internal readonly IServiceCollection _pluginServices;
         private readonly CompositeDisposable _subscriptions;
         private readonly WindowManager _windowManager;
         private Task _internetMonitorTask;
@@ -324,6 +324,20 @@ namespace Resto.Front.Api.FenviLix
             _pluginServices.AddHttpClient(Constants.EnrichedHeadersHttpClient)
                 .AddHttpMessageHandler<CustomHeaderHandler>();
 
+            // Business calls carry the terminal's Bearer token. The header handler is the outer
+            // one, so the resend after a 401 does not add the headers twice.
+            _pluginServices.AddSingleton(_ =>
+                new TerminalId(PluginContext.Operations.GetHostTerminal().Id.ToString()));
+            _pluginServices.AddSingleton<ITerminalCredentialStore>(sp => new TerminalCredentialStore(
+                System.IO.Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "TerminalCredentials.json"),
+                sp.GetRequiredService<IPluginLogger>()));
+            _pluginServices.AddSingleton<ITerminalCredentialsProvider, TerminalCredentialsProvider>();
+            _pluginServices.AddSingleton<ITokenProvider, TokenProvider>();
+            _pluginServices.AddTransient<TerminalAuthorizationHandler>();
+            _pluginServices.AddHttpClient(Constants.TerminalAuthorizedHttpClient)
+                .AddHttpMessageHandler<CustomHeaderHandler>()
+                .AddHttpMessageHandler<TerminalAuthorizationHandler>();
+
             // Network checks use a dedicated client with a 5 second timeout so an unreachable host
             // does not stall the connection monitor.
             _pluginServices.AddHttpClient(Constants.CheckNetworkHttpClient)
@@ -336,6 +350,8 @@ namespace Resto.Front.Api.FenviLix
             _pluginServices.AddSingleton<IMetricProvider, MetricProvider>();
             _pluginServices.AddSingleton<IMetricStore, MetricStore>();
             _pluginServices.AddSingleton<MetricPublisher>();
+
+            AddMetrics();
         }
 
         /// <summary>
@@ -345,8 +361,18 @@ namespace Resto.Front.Api.FenviLix
         private void AddMetrics()
         {
             var assembly = typeof(IMetric).Assembly;
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                // Where WPF is missing (Mono) the views cannot load; the metric types still do.
+                types = ex.Types.Where(type => type != null).ToArray();
+            }
 
-            var businessMetricTypes = assembly.GetTypes()
+            var businessMetricTypes = types
                 .Where(type => typeof(IBusinessMetric).IsAssignableFrom(type) && !type.IsInterface &&
                                !type.IsAbstract);
 
@@ -355,7 +381,7 @@ namespace Resto.Front.Api.FenviLix
             var defaultInstanceNameProvider = new DefaultInstanceNameProvider();
             if (!string.IsNullOrWhiteSpace(defaultInstanceNameProvider.GetInstanceName()))
             {
-                var performanceCounterMetricTypes = assembly.GetTypes()
+                var performanceCounterMetricTypes = types
                     .Where(type => typeof(IPerformanceCounterMetric).IsAssignableFrom(type) &&
                                    !type.IsInterface && !type.IsAbstract);
 
@@ -477,7 +503,7 @@ namespace Resto.Front.Api.FenviLix
 
                         var result = _windowManager.LoadPhoneSearchScreenWindow(screenSettings);
 
-                        if (result.ActionResult == PhoneSearchResultAction.None)
+                        if (result.ActionResult == PhoneSearchResultAction.Cancel)
                             return;
 
                         if (result.ActionResult == PhoneSearchResultAction.AddGuestByPhoneNumber)

@@ -13,5 +13,6 @@ namespace Resto.Front.Api.FenviLix.Core
         public static string VkCommunicationChannelName = "VkontakteCommunicationChannel";
         public static string EnrichedHeadersHttpClient = "EnrichedHeadersHttpClient";
         public static string CheckNetworkHttpClient = "CheckNetworkHttpClient";
+        public static string TerminalAuthorizedHttpClient = "TerminalAuthorizedHttpClient";
     }
 }

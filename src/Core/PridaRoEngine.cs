@@ -76,7 +76,7 @@ namespace Resto.Front.Api.FenviLix.Core
                 CrmId = _crmId,
                 GuestId = guestId
             };
-            return _httpClient.SendCodeToVkAsync(request);
+            return _httpClient.SendVkCodeAsync(request);
         }
         public void ClearData() => _storage.ClearData();
 

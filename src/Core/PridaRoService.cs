@@ -7,6 +7,7 @@ using Resto.Front.Api.FenviLix.Extensions;
 using Resto.Front.Api.FenviLix.Infrastructure.Contracts;
 using Resto.Front.Api.FenviLix.Infrastructure.Logging;
 using Resto.Front.Api.FenviLix.Mapper;
+using Resto.Front.Api.FenviLix.Models.GuestManager;
 using Resto.Front.Api.FenviLix.Models.GuestManager.Requests;
 using Resto.Front.Api.FenviLix.Models.OrderProcessing.Loyalty;
 using Resto.Front.Api.FenviLix.Models.OrderProcessing.Requests;

@@ -66,9 +66,16 @@ namespace Resto.Front.Api.FenviLix.Views
 
         public bool IsWriteOffEnabled { get; private set; }
 
-        public BonusScreen()
+        public BonusScreen(BalanceInfo balanceInfo)
         {
-
+            DataContext = this;
+            // A null balance or a zero limit leaves nothing to write off. The sum is written in
+            // the current culture, as decimal.Parse reads it back in the caller.
+            var sum = balanceInfo?.MaxSpentSum ?? 0;
+            Balance = string.Format("{0:0.##}", balanceInfo?.CurrentBalance ?? 0);
+            AvailableWriteOffSum = sum.ToString();
+            IsWriteOffEnabled = sum > 0;
+            InitializeComponent();
         }
 
         /// <summary>

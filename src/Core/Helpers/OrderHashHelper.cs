@@ -15,7 +15,7 @@ public static class OrderHashHelper
     /// </summary>
     /// <param name="order">Заказ</param>
     /// <returns>Код хэша</returns>
-    public static int GetOrderHash(IOrder order)
+    public static int GetOrderHash(this IOrder order)
     {
         // System.HashCode is randomly seeded per process, so these values are only comparable
         // within one run and must not be persisted.

@@ -7,7 +7,7 @@ using Resto.Front.Api.FenviLix.Core.Contracts;
 using Resto.Front.Api.FenviLix.Core.Services.Contracts;
 using Resto.Front.Api.FenviLix.Extensions;
 using Resto.Front.Api.FenviLix.Infrastructure.Logging;
-using static Resto.Front.Api.FenviLix.Models.PluginModels;
+using Resto.Front.Api.FenviLix.Models.PluginModels;
 
 namespace Resto.Front.Api.FenviLix.Core.Services
 {

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Orders;
-using Resto.Front.Api.FenviLix.Core.Constants;
 using Resto.Front.Api.FenviLix.Core.Contracts;
 using Resto.Front.Api.FenviLix.Core.Helpers;
 using Resto.Front.Api.FenviLix.Core.Services.Contracts;
@@ -17,7 +16,6 @@ using Resto.Front.Api.FenviLix.Mapper;
 using Resto.Front.Api.FenviLix.Models.GuestManager;
 using Resto.Front.Api.FenviLix.Models.GuestManager.Requests;
 using Resto.Front.Api.FenviLix.Models.OrderProcessing.Enums;
-using Resto.Front.Api.FenviLix.Models.OrderProcessing.Extensions;
 using Resto.Front.Api.FenviLix.Models.OrderProcessing.Loyalty;
 using Resto.Front.Api.FenviLix.Models.OrderProcessing.Requests;
 using Resto.Front.Api.FenviLix.Models.OrderProcessing.Requests.Delivery;
@@ -96,7 +94,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 _logger.LogInformation($"Delivery order with delivery id [{deliveryOrder.DeliveryId}] was created.");
                 // Non-members are still cached, so the next event for this delivery finds a record
                 // and does not ask the loyalty service again.
-                var dataToSave = deliveryOrder.MapToOrderCache(isDhOrder: false, hasWalletPayment: false);
+                var dataToSave = deliveryOrder.MapToOrderCache(isDhMember: false, isExternalOrder: false);
                 _storage.AddDeliveryOrder(dataToSave);
                 return;
             }
@@ -116,7 +114,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
             // failed call therefore still leaves a member record in the cache, and later status
             // updates are still sent for it.
             _logger.LogInformation($"PridaRo delivery order [{deliveryOrder.DeliveryId}] was created.");
-            var dataToAdd = deliveryOrder.MapToOrderCache(isDhOrder: true, hasWalletPayment);
+            var dataToAdd = deliveryOrder.MapToOrderCache(isDhMember: true, isExternalOrder: hasWalletPayment);
             _storage.AddDeliveryOrder(dataToAdd);
             _storage.BindGuest(dataToAdd);
             

@@ -8,7 +8,6 @@ using Resto.Front.Api.FenviLix.Infrastructure.Contracts;
 using Resto.Front.Api.FenviLix.Infrastructure.Logging;
 using Resto.Front.Api.FenviLix.Models.OrganizationManagement.Requests;
 using Resto.Front.Api.FenviLix.Models.PluginModels;
-using Resto.Front.Api.FenviLix.Models.Various;
 using Resto.Front.Api.Editors;
 
 namespace Resto.Front.Api.FenviLix.Core.Services

@@ -11,6 +11,8 @@ using Resto.Front.Api.FenviLix.Models.OrganizationManagement.Requests;
 using Resto.Front.Api.FenviLix.Models.OrganizationManagement.Responses;
 using System.Threading;
 using Resto.Front.Api.FenviLix.Models.GuestAuthService.Responses;
+using Resto.Front.Api.FenviLix.Models.TerminalAuth;
+using Resto.Front.Api.FenviLix.Models.TerminalAuth.Responses;
 
 namespace Resto.Front.Api.FenviLix.Infrastructure.Contracts
 {
@@ -191,5 +193,16 @@ namespace Resto.Front.Api.FenviLix.Infrastructure.Contracts
         /// </summary>
         /// <returns><see cref="GetPrintSettingsResponse"/>.</returns>
         Task<GetPrintSettingsResponse> GetPrintSettingsAsync();
+
+        /// <summary>
+        /// Registers the terminal's credentials. A terminal already registered with another secret
+        /// gives TerminalAlreadyRegisteredException.
+        /// </summary>
+        Task RegisterTerminalAsync(TerminalCredentials credentials, CancellationToken token);
+
+        /// <summary>
+        /// Logs the terminal in. Wrong credentials give TerminalUnauthorizedException.
+        /// </summary>
+        Task<LoginTerminalResponse> LoginTerminalAsync(TerminalCredentials credentials, CancellationToken token);
     }
 }

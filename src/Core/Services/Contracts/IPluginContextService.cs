@@ -36,7 +36,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Contracts
         /// id and later remove the button. The callback receives the order, the operation and view
         /// services, and a tuple of button state.
         /// </summary>
-        ValueTuple<Guid, IDisposable> AddButtonToPaymentScreen(string caption, bool isChecked, bool isEnabled, Action<ValueTuple<IOrder, IOperationService, IViewManager, ValueTuple<Guid, string, bool, string>>> callback, string iconGeometry = null);
+        (Guid actionId, IDisposable deregister) AddButtonToPaymentScreen(string caption, bool isChecked, bool isEnabled, Action<(IOrder order, IOperationService operationService, IViewManager viewManager, (Guid actionId, string caption, bool isChecked, string iconGeometry) context)> callback, string iconGeometry = null);
 
         /// <summary>
         /// Disposing the returned object is the caller's way to undo the registration. The optional
@@ -54,14 +54,14 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Contracts
 
         string TryGetOrderExternalDataByKey(IOrder order, string key);
 
-        IDisposable AddButtonToOrderEditScreen(string caption, Action<ValueTuple<IOrder, IOperationService, IViewManager>> callback, string iconGeometry = null);
+        IDisposable AddButtonToOrderEditScreen(string caption, Action<(IOrder order, IOperationService operationService, IViewManager viewManager)> callback, string iconGeometry = null);
 
         /// <summary>
         /// Needs explicit credentials. Callers usually obtain them from GetDefaultCredentials.
         /// </summary>
         void DeleteOrder(IOrder order, ICredentials credentials);
 
-        void TryEditCurrentOrder(Action<ValueTuple<IOrder, IOperationService, IViewManager>> callback);
+        void TryEditCurrentOrder(Action<(IOrder order, IOperationService operationService, IViewManager viewManager)> callback);
 
         IDeliveryOrder GetDeliveryOrderById(Guid deliveryOrderId);
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Resto.Front.Api.FenviLix.Models.Serialization;
 using Resto.Front.Api.FenviLix.Models.OrderProcessing.Loyalty.Converters;
 using Newtonsoft.Json;
 

@@ -1,0 +1,11 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Resto.Front.Api.FenviLix.Models.TerminalAuth;
+
+namespace Resto.Front.Api.FenviLix.Infrastructure.Contracts
+{
+    public interface ITerminalCredentialsProvider
+    {
+        Task<TerminalCredentials> GetCredentialsAsync(CancellationToken token);
+    }
+}
