@@ -368,13 +368,11 @@ namespace Resto.Front.Api.FenviLix
             }
             catch (ReflectionTypeLoadException ex)
             {
-                // Where WPF is missing (Mono) the views cannot load; the metric types still do.
                 types = ex.Types.Where(type => type != null).ToArray();
             }
 
             var businessMetricTypes = types
-                .Where(type => typeof(IBusinessMetric).IsAssignableFrom(type) && !type.IsInterface &&
-                               !type.IsAbstract);
+                .Where(type => IsMetricType(type, typeof(IBusinessMetric)));
 
             RegisterMetric(businessMetricTypes);
 
@@ -382,10 +380,25 @@ namespace Resto.Front.Api.FenviLix
             if (!string.IsNullOrWhiteSpace(defaultInstanceNameProvider.GetInstanceName()))
             {
                 var performanceCounterMetricTypes = types
-                    .Where(type => typeof(IPerformanceCounterMetric).IsAssignableFrom(type) &&
-                                   !type.IsInterface && !type.IsAbstract);
+                    .Where(type => IsMetricType(type, typeof(IPerformanceCounterMetric)));
 
                 RegisterMetric(performanceCounterMetricTypes);
+            }
+        }
+
+        /// <summary>
+        /// Where WPF is missing (Mono) the views and the types that hold them cannot load; none of
+        /// them is a metric.
+        /// </summary>
+        private static bool IsMetricType(Type type, Type metricType)
+        {
+            try
+            {
+                return metricType.IsAssignableFrom(type) && !type.IsInterface && !type.IsAbstract;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
             }
         }
 
