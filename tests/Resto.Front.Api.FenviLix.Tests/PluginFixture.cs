@@ -49,11 +49,19 @@ namespace Resto.Front.Api.FenviLix.Tests
             Host.Terminal.CrmId = _crmId;
             var coffee = new HostProductCategory { Name = "Кофе" };
             var desserts = new HostProductCategory { Name = "Десерты" };
-            Cappuccino = Host.AddProduct("Капучино", 150m, "101", coffee);
-            Latte = Host.AddProduct("Латте", 200m, "102", coffee);
-            Cheesecake = Host.AddProduct("Чизкейк", 250m, "201", desserts);
+            // Fixed ids: the plug-in reads the menu once (MenuInfo), as a host keeps its products.
+            Cappuccino = AddProduct("Капучино", 150m, "101", coffee);
+            Latte = AddProduct("Латте", 200m, "102", coffee);
+            Cheesecake = AddProduct("Чизкейк", 250m, "201", desserts);
             Host.AddDiscountType("Кофе -10%", CoffeeDiscountTypeId);
             Host.AddDiscountType("Десерт в подарок", GiftDiscountTypeId);
+        }
+
+        private HostProduct AddProduct(string name, decimal price, string number, HostProductCategory category)
+        {
+            var product = Host.AddProduct(name, price, number, category);
+            product.Id = new Guid("90d00000-0000-4000-8000-000000000" + number);
+            return product;
         }
 
         public void Dispose()

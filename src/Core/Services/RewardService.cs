@@ -225,6 +225,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                         orderItemComponents);
                 }
 
+                operationService.SubmitChanges(editSession, operationService.GetDefaultCredentials());
+
                 // The cached rewards are replaced only after every entry succeeded. A throw leaves
                 // the previous rewards in the cache.
                 cachedRecord.GuestInfo.Rewards = rewards;
