@@ -7,6 +7,7 @@ using Resto.Front.Api.FenviLix.Core.Contracts;
 using Resto.Front.Api.FenviLix.Models.GuestManager;
 using Resto.Front.Api.FenviLix.Models.GuestManager.Enums;
 using Resto.Front.Api.FenviLix.Models.PluginModels;
+using Resto.Front.Api.FenviLix.Models.PluginModels.Settings.ScreenSettings;
 using Resto.Front.Api.FenviLix.Utils;
 using Xunit;
 
@@ -34,6 +35,20 @@ namespace Resto.Front.Api.FenviLix.Tests
         }
 
         private IOperationService Operations => _fixture.Host.Operations;
+
+        [Theory]
+        [InlineData(0, false)]
+        [InlineData(2, true)]
+        public async Task MainMenu_OffersWhatTheBackEndsGuestAdditionSettingsAllow(int rewardsCount, bool hasGuest)
+        {
+            var settings = new LoyaltyScreenSettings(
+                await _service.GetGuestVerificationSettingsAsync(), rewardsCount, hasGuest);
+
+            Assert.True(settings.IsAddGuestButtonVisible);
+            Assert.True(settings.CanAddGuestByPhoneNumber);
+            Assert.Equal(hasGuest, settings.IsRewardButtonVisible);
+            Assert.Equal(hasGuest, settings.IsDeleteGuestButtonVisible);
+        }
 
         [Theory]
         [InlineData("100200")]
