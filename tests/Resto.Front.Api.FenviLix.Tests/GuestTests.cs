@@ -254,7 +254,7 @@ namespace Resto.Front.Api.FenviLix.Tests
         {
             lock (_fixture.BackEnd.Sync)
             {
-                return read(_fixture.BackEnd.GetTenant(_fixture.Get<CrmId>().Value));
+                return read(_fixture.Tenant);
             }
         }
     }

@@ -44,8 +44,6 @@ namespace Resto.Front.Api.FenviLix.Tests
 
         private StandInHost Host => _fixture.Host;
 
-        private Tenant Tenant => _fixture.BackEnd.GetTenant(_fixture.Get<CrmId>().Value);
-
         [Fact]
         public async Task TableOrder_GetsDiscountsOnChangeAndAccruesCashbackOnceOnClose()
         {
@@ -82,9 +80,9 @@ namespace Resto.Front.Api.FenviLix.Tests
 
             lock (_fixture.BackEnd.Sync)
             {
-                Assert.Equal(PaymentState.Refunded, Tenant.Payments[transactionId].State);
+                Assert.Equal(PaymentState.Refunded, _fixture.Tenant.Payments[transactionId].State);
                 Assert.Equal(1000m, guest.Balance);
-                Assert.True(Tenant.Orders[order.Id].Aborted);
+                Assert.True(_fixture.Tenant.Orders[order.Id].Aborted);
             }
         }
 
@@ -154,7 +152,7 @@ namespace Resto.Front.Api.FenviLix.Tests
 
             lock (_fixture.BackEnd.Sync)
             {
-                Assert.True(Tenant.Orders[delivery.Id].Closed);
+                Assert.True(_fixture.Tenant.Orders[delivery.Id].Closed);
                 Assert.Equal(1000m + 7.5m, guest.Balance);
             }
         }
@@ -170,7 +168,7 @@ namespace Resto.Front.Api.FenviLix.Tests
 
             lock (_fixture.BackEnd.Sync)
             {
-                Assert.False(Tenant.Orders.ContainsKey(delivery.Id));
+                Assert.False(_fixture.Tenant.Orders.ContainsKey(delivery.Id));
             }
         }
 
@@ -189,7 +187,7 @@ namespace Resto.Front.Api.FenviLix.Tests
 
             lock (_fixture.BackEnd.Sync)
             {
-                Assert.False(Tenant.Orders.ContainsKey(delivery.Id));
+                Assert.False(_fixture.Tenant.Orders.ContainsKey(delivery.Id));
             }
         }
 
@@ -256,7 +254,7 @@ namespace Resto.Front.Api.FenviLix.Tests
         {
             lock (_fixture.BackEnd.Sync)
             {
-                Tenant.Guests.RemoveAll(_guests.Contains);
+                _fixture.Tenant.Guests.RemoveAll(_guests.Contains);
             }
         }
 
@@ -283,7 +281,7 @@ namespace Resto.Front.Api.FenviLix.Tests
         {
             lock (_fixture.BackEnd.Sync)
             {
-                var state = Tenant.Orders[delivery.Id];
+                var state = _fixture.Tenant.Orders[delivery.Id];
                 return (state.GuestId, state.DeliveryStatus);
             }
         }
@@ -308,7 +306,7 @@ namespace Resto.Front.Api.FenviLix.Tests
             };
             lock (_fixture.BackEnd.Sync)
             {
-                Tenant.Guests.Add(guest);
+                _fixture.Tenant.Guests.Add(guest);
             }
 
             _guests.Add(guest);

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Extensions.DependencyInjection;
 using FrontHostStandIn;
 using PridaRoBackEnd;
+using Resto.Front.Api.FenviLix.Models.PluginModels;
 using Resto.Front.Api.FenviLix.Properties;
 using Xunit;
 
@@ -38,6 +39,9 @@ namespace Resto.Front.Api.FenviLix.Tests
         public ServiceProvider Services { get; }
 
         public T Get<T>() => Services.GetRequiredService<T>();
+
+        /// <summary>The back end's state for the plug-in's CrmId; read it under BackEnd.Sync.</summary>
+        public Tenant Tenant => BackEnd.GetTenant(Get<CrmId>().Value);
 
         /// <summary>
         /// Empties the host and seeds it again with the menu and discount types that the back

@@ -40,7 +40,6 @@ namespace Resto.Front.Api.FenviLix.Tests
             fixture.Get<IPaymentService>().SetPaymentProcessor(_processor);
         }
 
-        private Tenant Tenant => _fixture.BackEnd.GetTenant(_fixture.Get<CrmId>().Value);
 
         [Fact]
         public async Task Job5_ChosenGiftIsAddedToTheOrderAndMadeFreeWithTheCampaignDiscount()
@@ -69,8 +68,8 @@ namespace Resto.Front.Api.FenviLix.Tests
             int giftsLeft;
             lock (_fixture.BackEnd.Sync)
             {
-                var campaignId = Tenant.GiftCampaigns.Single().Id;
-                Tenant.Guests.Single(g => g.Id == guest.GuestId).GiftCounts.TryGetValue(campaignId, out giftsLeft);
+                var campaignId = _fixture.Tenant.GiftCampaigns.Single().Id;
+                _fixture.Tenant.Guests.Single(g => g.Id == guest.GuestId).GiftCounts.TryGetValue(campaignId, out giftsLeft);
             }
 
             var rewards = _service.GetGuestRewards(order.Id);
@@ -155,7 +154,7 @@ namespace Resto.Front.Api.FenviLix.Tests
             _processor.PaySilently(40m, order, null, transactionId, null, null, null, null);
             lock (_fixture.BackEnd.Sync)
             {
-                var payment = Tenant.Payments[transactionId];
+                var payment = _fixture.Tenant.Payments[transactionId];
                 Assert.Equal((order.Id, 40m, PaymentState.Debited), (payment.OrderId, payment.Sum, payment.State));
             }
 
@@ -261,7 +260,7 @@ namespace Resto.Front.Api.FenviLix.Tests
         {
             lock (_fixture.BackEnd.Sync)
             {
-                return Tenant.Guests.Single(g => g.CardCode == cardCode).Balance;
+                return _fixture.Tenant.Guests.Single(g => g.CardCode == cardCode).Balance;
             }
         }
     }

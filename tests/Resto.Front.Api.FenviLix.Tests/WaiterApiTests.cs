@@ -61,7 +61,7 @@ namespace Resto.Front.Api.FenviLix.Tests
             Assert.Empty(order.CustomerIds);
             lock (_fixture.BackEnd.Sync)
             {
-                Assert.Null(_fixture.BackEnd.GetTenant(_fixture.Get<CrmId>().Value).Orders[order.Id].GuestId);
+                Assert.Null(_fixture.Tenant.Orders[order.Id].GuestId);
             }
         }
 
