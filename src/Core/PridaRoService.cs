@@ -494,11 +494,11 @@ namespace Resto.Front.Api.FenviLix.Core
         {
             try
             {
-                // There is no return after the delete, so a deleted delivery still goes through
-                // the status switch below.
+                // Deleted deliveries are handled before the status switch and never reach it.
                 if (deliveryOrder.Status == OrderStatus.Deleted)
                 {
                     await DeleteOrderAsync(deliveryOrder);
+                    return;
                 }
 
                 // The switch uses the extended delivery status, but the exception message reports

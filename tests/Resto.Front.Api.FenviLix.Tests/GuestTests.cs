@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using FrontHostStandIn;
@@ -100,9 +101,11 @@ namespace Resto.Front.Api.FenviLix.Tests
         public async Task RemoveGuest_RemovesClientAndDiscountsAndUnbindsInBackEnd()
         {
             var order = NewCoffeeOrder();
-            var guest = await _service.FindGuestByCodeAsync("100300");
+            var guest = await _service.FindGuestByCodeAsync("100200");
             Assert.True(await _service.UpsertOrderWithGuestAsync(order.Id, guest, Operations));
-            Assert.NotEmpty(order.AppliedDiscounts);
+            var gift = _service.GetGuestRewards(order.Id).Single().Rewards.Single();
+            Assert.True(_service.ApplyRewards(order, Operations, new List<PluginRewardInfo> { gift }));
+            Assert.Contains(order.AppliedDiscounts, d => d.DiscountType.Id == PluginFixture.GiftDiscountTypeId);
 
             Assert.True(await _service.RemoveGuestWithRewardsAsync(order, Operations));
 

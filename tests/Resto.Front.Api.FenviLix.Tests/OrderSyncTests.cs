@@ -150,10 +150,16 @@ namespace Resto.Front.Api.FenviLix.Tests
             delivery.DeliveryStatus = DeliveryStatus.Closed;
             await _service.ProcessDeliveryAsync(delivery);
 
+            // A still-new delivery that the host deletes is not created in the back end.
+            var deleted = NewDelivery(guest.PhoneNumber);
+            deleted.Status = OrderStatus.Deleted;
+            await _service.ProcessDeliveryAsync(deleted);
+
             lock (_fixture.BackEnd.Sync)
             {
                 Assert.True(_fixture.Tenant.Orders[delivery.Id].Closed);
                 Assert.Equal(1000m + 7.5m, guest.Balance);
+                Assert.False(_fixture.Tenant.Orders.ContainsKey(deleted.Id));
             }
         }
 

@@ -310,6 +310,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                     operationService.SubmitChanges(editSession, operationService.GetDefaultCredentials());
                 }
 
+                RemoveRewardDiscounts(order, operationService, rewardsToRemove);
+
                 // Cleared only after a successful pass. On an exception the error is logged and
                 // swallowed, and the cached list stays.
                 cachedRecord.AppliedRewards = null;
