@@ -7,16 +7,17 @@ using System.Windows.Data;
 
 namespace Resto.Front.Api.FenviLix.Views.Converters;
 
-internal class GiftCheckedConverter : IMultiValueConverter
+internal class RewardCheckedConverter : IMultiValueConverter
 {
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {
         // Cast assumes the Window binding has resolved; an unset value would throw here.
-        var selectedGifts = (ObservableCollection<GiftInfo>)values[0];
-        var giftId = (Guid)values[1];
+        var selectedRewards = (ObservableCollection<PluginRewardInfo>)values[0];
+        var reward = (PluginRewardInfo)values[1];
 
-        // Checked state comes from Id match, not from the toggle's own state.
-        return selectedGifts.Any(sg => sg.Id == giftId);
+        // Checked state comes from PluginRewardInfo equality (size variants share one Id), not
+        // from the toggle's own state.
+        return selectedRewards.Contains(reward);
     }
 
     public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

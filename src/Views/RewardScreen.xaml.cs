@@ -7,17 +7,17 @@ using System.Windows.Controls;
 
 namespace Resto.Front.Api.FenviLix.Views
 {
-    public partial class GiftScreen : Window, INotifyPropertyChanged
+    public partial class RewardScreen : Window, INotifyPropertyChanged
     {
-        public GiftScreen(List<MarketingCampaignGiftInfo> marketingCampaignGiftInfos, List<GiftInfo> selectedGifts = null)
+        public RewardScreen(List<MarketingCampaignRewardInfo> marketingCampaignRewardInfos, List<PluginRewardInfo> selectedRewards = null)
         {
-            // The window is its own binding source, so the XAML binds SelectedGifts and
-            // MarketingCampaignGifts directly.
+            // The window is its own binding source, so the XAML binds SelectedRewards and
+            // MarketingCampaignRewards directly.
             DataContext = this;
             // Copies the passed list, so toggles never change the caller's list; null starts with
             // no selection.
-            SelectedGifts = new(selectedGifts ?? new());
-            MarketingCampaignGifts = marketingCampaignGiftInfos;
+            SelectedRewards = new(selectedRewards ?? new());
+            MarketingCampaignRewards = marketingCampaignRewardInfos;
             // Properties are set before InitializeComponent so the first binding pass already sees
             // them.
             InitializeComponent();
@@ -35,33 +35,33 @@ namespace Resto.Front.Api.FenviLix.Views
             }
         }
 
-        public List<MarketingCampaignGiftInfo> MarketingCampaignGifts { get; set; }
+        public List<MarketingCampaignRewardInfo> MarketingCampaignRewards { get; set; }
 
-        public System.Collections.ObjectModel.ObservableCollection<GiftInfo> SelectedGifts { get; set; }
+        public System.Collections.ObjectModel.ObservableCollection<PluginRewardInfo> SelectedRewards { get; set; }
 
-        private void Select_Gift_Button_Click(object sender, RoutedEventArgs e)
+        private void Select_Reward_Button_Click(object sender, RoutedEventArgs e)
         {
             var toggleButton = (System.Windows.Controls.Primitives.ToggleButton)sender;
 
-            if (toggleButton.DataContext is not GiftInfo gift)
+            if (toggleButton.DataContext is not PluginRewardInfo reward)
             {
                 return;
             }
 
-            // Contains and Remove match by Id through GiftInfo.Equals, so a passed-in gift with
-            // the same Id counts as selected.
-            if (SelectedGifts.Contains(gift))
+            // Contains and Remove match through PluginRewardInfo.Equals, so a passed-in reward with
+            // the same name, size and campaign counts as selected.
+            if (SelectedRewards.Contains(reward))
             {
-                SelectedGifts.Remove(gift);
+                SelectedRewards.Remove(reward);
             }
             else
             {
-                SelectedGifts.Add(gift);
+                SelectedRewards.Add(reward);
             }
 
             // Raised after every toggle so both multi-bindings re-run their converters for all
             // buttons.
-            OnPropertyChanged(nameof(SelectedGifts));
+            OnPropertyChanged(nameof(SelectedRewards));
         }
 
         private void Cancel_Button_Click(object sender, RoutedEventArgs e)

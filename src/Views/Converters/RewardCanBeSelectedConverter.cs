@@ -6,27 +6,28 @@ using System.Linq;
 using System.Windows.Data;
 
 namespace Resto.Front.Api.FenviLix.Views.Converters;
-internal class GiftCanBeSelectedConverter : IMultiValueConverter
+internal class RewardCanBeSelectedConverter : IMultiValueConverter
 {
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {
-        // The nearest ItemsControl ancestor is the inner gift list, whose DataContext is the
+        // The nearest ItemsControl ancestor is the inner reward list, whose DataContext is the
         // campaign.
         var target = values[0];
 
-        if (target is not MarketingCampaignGiftInfo marketingInfo)
+        if (target is not MarketingCampaignRewardInfo marketingInfo)
         {
             // Without campaign data the button stays enabled.
             return true;
         }
 
-        var gifts = (ObservableCollection<GiftInfo>)values[1];
+        var gifts = (ObservableCollection<PluginRewardInfo>)values[1];
 
-        bool containGift = gifts.Any(g => g.Id == (Guid)values[2]);
+        // Matched by PluginRewardInfo equality: size variants share one Id.
+        bool containGift = gifts.Contains((PluginRewardInfo)values[2]);
 
-        // Example: with PossibleGiftsCount 2 and two gifts of this campaign selected, other gifts
-        // of it are disabled.
-        bool haveEnoughPlaceForAnotherGift = gifts.Count(g => g.MarketingCampaignId == marketingInfo.Id) < marketingInfo.PossibleGiftsCount;
+        // Example: with PossibleRewardsCount 2 and two rewards of this campaign selected, other
+        // rewards of it are disabled.
+        bool haveEnoughPlaceForAnotherGift = gifts.Count(g => g.MarketingCampaignId == marketingInfo.Id) < marketingInfo.PossibleRewardsCount;
 
         // An already selected gift stays enabled so it can always be unselected.
         return containGift || haveEnoughPlaceForAnotherGift;
