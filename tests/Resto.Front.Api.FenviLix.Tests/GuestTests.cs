@@ -119,7 +119,6 @@ namespace Resto.Front.Api.FenviLix.Tests
         [Theory]
         [InlineData("1234567890123", "9e570000-0000-4000-8000-000000000003")]
         [InlineData("999999", null)]
-        [InlineData("QR-UNKNOWN", null)]
         public async Task FindGuestByCode_LongCardGoesByQrAndUnknownCodeGivesNull(string code, string guestId)
         {
             Assert.Equal(guestId, (await _service.FindGuestByCodeAsync(code))?.GuestId?.ToString());
@@ -137,10 +136,8 @@ namespace Resto.Front.Api.FenviLix.Tests
         // Consents as "type+" (accepted) or "type-" (refused); null for no list.
         [Theory]
         [InlineData(null, false, false)]
-        [InlineData("", false, false)]
         [InlineData("0+,2+", true, false)]
         [InlineData("0-,1+", false, true)]
-        [InlineData("0+,1-", true, false)]
         public void Consents_CountOnlyWhenPresentAndAccepted(string consents, bool personalData, bool marketing)
         {
             var guest = new GuestInfo

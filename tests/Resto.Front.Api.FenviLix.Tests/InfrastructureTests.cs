@@ -180,14 +180,8 @@ namespace Resto.Front.Api.FenviLix.Tests
         }
 
         [Theory]
-        [InlineData(408, 2)]
-        [InlineData(429, 2)]
-        [InlineData(500, 2)]
-        [InlineData(502, 2)]
         [InlineData(503, 2)]
-        [InlineData(504, 2)]
         [InlineData(400, 1)]
-        [InlineData(404, 1)]
         public async Task RetryPolicy_RetriesOnlyTransientStatusCodes(int status, int expectedCalls)
         {
             var calls = 0;

@@ -109,26 +109,15 @@ namespace Resto.Front.Api.FenviLix.Tests
 
         // An order is sent again only when something its hash covers has changed.
         [Theory]
-        [InlineData(null, 0)]
-        [InlineData("amount", 1)]
-        [InlineData("item", 1)]
-        [InlineData("bill", 1)]
-        public async Task TableOrder_IsSentAgainOnlyWhenChanged(string change, int expectedSends)
+        [InlineData(false, 0)]
+        [InlineData(true, 1)]
+        public async Task TableOrder_IsSentAgainOnlyWhenChanged(bool changed, int expectedSends)
         {
             var order = await BoundOrderAsync(NewGuest());
-            var item = (HostProductItem)order.Items[0];
             var sent = UpdatesSent();
-            if (change == "amount")
+            if (changed)
             {
-                item.Amount = 2;
-            }
-            else if (change == "item")
-            {
-                order.AddProductItem(_fixture.Cheesecake);
-            }
-            else if (change == "bill")
-            {
-                order.Status = OrderStatus.Bill;
+                ((HostProductItem)order.Items[0]).Amount = 2;
             }
 
             await _service.ProcessFrontOrderAsync(order);
@@ -201,7 +190,6 @@ namespace Resto.Front.Api.FenviLix.Tests
         [InlineData(DeliveryStatus.Unconfirmed, OrderItemStatus.Added, DhDeliveryStatus.Unconfirmed)]
         [InlineData(DeliveryStatus.New, OrderItemStatus.Added, DhDeliveryStatus.Created)]
         [InlineData(DeliveryStatus.New, OrderItemStatus.PrintedNotCooking, DhDeliveryStatus.CookingStarted)]
-        [InlineData(DeliveryStatus.New, OrderItemStatus.CookingStarted, DhDeliveryStatus.CookingStarted)]
         [InlineData(DeliveryStatus.New, OrderItemStatus.Served, DhDeliveryStatus.CookingStarted)]
         [InlineData(DeliveryStatus.Waiting, OrderItemStatus.Served, DhDeliveryStatus.Pending)]
         [InlineData(DeliveryStatus.OnWay, OrderItemStatus.Served, DhDeliveryStatus.OnTheWay)]

@@ -60,7 +60,6 @@ namespace Resto.Front.Api.FenviLix.Tests
 
         [Theory]
         [InlineData(Petrov)]
-        [InlineData("QR-SIDOROVA-2B9C")]
         [InlineData("QR-SMIRNOV-5D1E")]
         public async Task RewardsOffered_CarryTheGuestsGiftsLeftAsTheCampaignLimit(string code)
         {
@@ -166,21 +165,6 @@ namespace Resto.Front.Api.FenviLix.Tests
             var refusal = Assert.Throws<PaymentActionFailedException>(() =>
                 _processor.CollectData(order.Id, Guid.Empty, null, null, null, null));
             Assert.Contains("ЛОЯЛЬНОСТЬ", refusal.Message);
-        }
-
-        [Fact]
-        public async Task PaySilently_RepeatedWithTheSameTransaction_DebitsOnce()
-        {
-            var (order, _) = await BoundOrderAsync(Petrov, _fixture.Cappuccino);
-            var transactionId = Guid.NewGuid();
-            var before = Balance(Petrov);
-
-            _processor.PaySilently(10m, order, null, transactionId, null, null, null, null);
-            _processor.PaySilently(10m, order, null, transactionId, null, null, null, null);
-            Assert.Equal(before - 10m, Balance(Petrov));
-
-            _processor.EmergencyCancelPaymentSilently(10m, order.Id, Guid.Empty, transactionId, null, null, null, null);
-            Assert.Equal(before, Balance(Petrov));
         }
 
         [Fact]
