@@ -2,7 +2,6 @@ using Resto.Front.Api.FenviLix.Models.PluginModels;
 using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using System.Linq;
 using System.Windows.Data;
 
 namespace Resto.Front.Api.FenviLix.Views.Converters;
