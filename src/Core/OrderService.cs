@@ -22,6 +22,8 @@ namespace Resto.Front.Api.FenviLix.Core
 {
 	public sealed class OrderService
 	{
+		private const int RetryCount = 10;
+
 		private readonly PridaRoHttpClient _httpClient;
 		private readonly Storage _storage;
 		private readonly string _crmId;
@@ -52,8 +54,8 @@ namespace Resto.Front.Api.FenviLix.Core
 
 			// Takes the main phone only. Membership is looked up by its normalized form, which is
 			// also sent as the guest phone.
-			string guestPhoneNumber = deliveryOrder.Client.Phones
-				.FirstOrDefault(phone => phone.IsMain).Value.NormalizePhoneNumber();
+			string guestPhoneNumber = deliveryOrder.Client?.Phones
+				.FirstOrDefault(phone => phone.IsMain)?.Value.NormalizePhoneNumber();
 
 			// Non-members are still cached, without the loyalty flag, so later status and close
 			// events find the record and stop at the status comparison.
@@ -336,9 +338,9 @@ namespace Resto.Front.Api.FenviLix.Core
 						GuestId = guestInfo.GuestId.Value,
 						Order = order.MapToOrder()
 					};
-					// This call is not awaited. The cache record is saved without waiting for the
-					// remote result, and its errors are not caught here.
-					_httpClient.CreateOrderAsync(request);
+					// The remote result is waited for, so a failed create reaches the catch below and
+					// the order is not saved as registered.
+					_httpClient.CreateOrderAsync(request).GetAwaiter().GetResult();
 
 					SaveGuestWithOrder(order, guestInfo, operationService);
 				}
@@ -444,7 +446,7 @@ namespace Resto.Front.Api.FenviLix.Core
 				return;
 			}
 
-			string guestPhoneNumber = client.Phones.FirstOrDefault(phone => phone.IsMain).Value.NormalizePhoneNumber();
+			string guestPhoneNumber = client.Phones.FirstOrDefault(phone => phone.IsMain)?.Value.NormalizePhoneNumber();
 			bool isGuestLoyaltyMember = CheckIsGuestLoyaltyMember(guestPhoneNumber);
 
 			GuestInfo guestInfo = CreateGuestInfo(guestPhoneNumber, client.Id, isGuestLoyaltyMember);
@@ -509,11 +511,17 @@ namespace Resto.Front.Api.FenviLix.Core
 			IOrder orderToUpdate = operationService.GetOrderById(orderId);
 
 			bool result = false;
-			// The payment submission is repeated until it succeeds. Each failure is logged by the
-			// try method, and the same order snapshot is reused.
-			while (!result)
+			// The payment submission is tried at most RetryCount times, each time on the order as
+			// it is now. Each failure is logged by the try method.
+			for (int attempt = 0; !result && attempt < RetryCount; attempt++)
 			{
+				orderToUpdate = operationService.GetOrderById(orderId);
 				result = TryAddDhPaymentTypeInOrder(orderToUpdate, FenviLix.DhPaymentType, bonusSum, operationService);
+			}
+
+			if (!result)
+			{
+				throw new FailToAddPaymentTypeException(orderId);
 			}
 
 			_logger.LogInformation($"Create order with id: {orderId} for PridaRo member.");
@@ -642,7 +650,8 @@ namespace Resto.Front.Api.FenviLix.Core
 
 				foreach (var giftToRemove in giftsToDelete)
 				{
-					IOrderRootItem orderItem = order.Items.FirstOrDefault(i => i.Id == giftToRemove.Product.Id);
+					IOrderRootItem orderItem = order.Items.OfType<IOrderProductItem>()
+						.FirstOrDefault(i => i.Product.Id == giftToRemove.Product.Id);
 
 					if (orderItem is null)
 					{
@@ -700,12 +709,17 @@ namespace Resto.Front.Api.FenviLix.Core
 		private void AddDhPaymentTypeInDeliveryOrder(Guid orderId, IDeliveryOrder order, decimal paymentSum)
 		{
 			bool result = false;
-			while (!result)
+			for (int attempt = 0; !result && attempt < RetryCount; attempt++)
 			{
 				// The delivery order is re-read on each attempt so that a retry works on the
 				// current state of the order.
 				order = PluginContext.Operations.GetDeliveryOrderById(orderId);
 				result = TryAddDhPaymentTypeInDeliveryOrder(order, FenviLix.DhPaymentType, paymentSum);
+			}
+
+			if (!result)
+			{
+				throw new FailToAddPaymentTypeException(orderId);
 			}
 		}
 

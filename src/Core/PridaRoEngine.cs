@@ -89,8 +89,9 @@ namespace Resto.Front.Api.FenviLix.Core
             if (cachedData is{GuestInfo: not null})
             {
                 var availableBonuses = await GetGuestAvailableBonusesByOrderIdAsync(orderId);
-                // Takes the wallet of the first applicable campaign, or null when there are none.
-                _storage.SetWalletId(orderId, availableBonuses.ApplicableMarketingCampaignInfos.FirstOrDefault()?.WalletId);
+                // Takes the wallet of the first applicable campaign, or null when there are none or
+                // no answer came.
+                _storage.SetWalletId(orderId, availableBonuses?.ApplicableMarketingCampaignInfos?.FirstOrDefault()?.WalletId);
             }
         }
         public async Task<BalanceInfo> GetGuestBonusBalanceAsync(Guid orderId)

@@ -87,7 +87,7 @@ namespace Resto.Front.Api.FenviLix.Core
 
             // The timeout comes from settings and is parsed on every call. A value that does not
             // parse throws here, before the request is sent.
-            var cancellationTokenSource = new CancellationTokenSource(
+            using var cancellationTokenSource = new CancellationTokenSource(
                 TimeSpan.FromSeconds(double.Parse(Settings.Default.RequestTimeoutSeconds)));
 
             var result = await _httpClient.GetGuestsByPhone4LastDigitsAsync(request, cancellationTokenSource.Token);
@@ -128,23 +128,22 @@ namespace Resto.Front.Api.FenviLix.Core
             var availableBonuses = await GetGuestAvailableBonusesByOrderIdAsync(orderId);
             // Only the first applicable campaign supplies the wallet, even when other campaigns
             // exist in the list.
-            var applicableMarketingCampaign = availableBonuses.ApplicableMarketingCampaignInfos?
+            var applicableMarketingCampaign = availableBonuses?.ApplicableMarketingCampaignInfos?
                 .FirstOrDefault();
 
             // Bonus payment needs three things at once: a first applicable campaign, a non-empty
-            // wallet id on that campaign, and a positive spend limit. If any is missing the method
-            // throws instead of storing a wallet. A null response from
-            // GetGuestAvailableBonusesByOrderIdAsync is not handled here and would fail on the
-            // member access.
+            // wallet id on that campaign, and a positive spend limit. If any is missing, or
+            // GetGuestAvailableBonusesByOrderIdAsync gave no response, the method throws instead
+            // of storing a wallet.
             if (applicableMarketingCampaign == null
                 || applicableMarketingCampaign.WalletId == Guid.Empty
                 || GetMaxSpendSum(availableBonuses) <= decimal.Zero)
             {
                 _logger.LogWarning($"Bonus payment is unavailable for order: [{orderId}]. "
-                    + $"Applicable marketing campaigns count: {availableBonuses.ApplicableMarketingCampaignInfos?.Count ?? 0}, "
+                    + $"Applicable marketing campaigns count: {availableBonuses?.ApplicableMarketingCampaignInfos?.Count ?? 0}, "
                     + $"wallet id: [{applicableMarketingCampaign?.WalletId}], "
                     + $"max spend sum: {GetMaxSpendSum(availableBonuses)}, "
-                    + $"current balance: {availableBonuses.CurrentBalance}");
+                    + $"current balance: {availableBonuses?.CurrentBalance}");
                 throw new BonusPaymentUnavailableException();
             }
 
@@ -537,12 +536,12 @@ namespace Resto.Front.Api.FenviLix.Core
 
         /// <summary>
         /// Takes the first campaign that has a payment limit, which need not be the campaign used
-        /// for the wallet in SetWalletIdAsync. If the list is null, or no campaign has a limit, the
-        /// result is 0, so bonus payment is treated as unavailable.
+        /// for the wallet in SetWalletIdAsync. If the response or its list is null, or no campaign has
+        /// a limit, the result is 0, so bonus payment is treated as unavailable.
         /// </summary>
         private static decimal GetMaxSpendSum(GetGuestAvailableBonusesResponse bonuses)
         {
-            var applicableMarketingCampaign = bonuses.ApplicableMarketingCampaignInfos?
+            var applicableMarketingCampaign = bonuses?.ApplicableMarketingCampaignInfos?
                 .FirstOrDefault(marketingCampaign => marketingCampaign.PaymentLimit != null);
 
             return applicableMarketingCampaign?.PaymentLimit.MaxSum ?? 0;

@@ -65,7 +65,8 @@ namespace Resto.Front.Api.FenviLix.Core
         public void ClearData()
         {
             // Only the in-memory list is cleared; the file keeps its content until the next Save.
-            _data.Clear();
+            lock (_lock)
+                _data.Clear();
         }
 
         /// <summary>
@@ -92,7 +93,8 @@ namespace Resto.Front.Api.FenviLix.Core
         /// <param name="pluginData">Данные плагина.</param>
         public void AddDeliveryOrder(OrderCache pluginData)
         {
-            _data.Add(pluginData);
+            lock (_lock)
+                _data.Add(pluginData);
             Save();
         }
 
@@ -179,7 +181,8 @@ namespace Resto.Front.Api.FenviLix.Core
 
             // Orders are matched by GetOrderId, so an order added here is never duplicated by a
             // later upsert.
-            _data.Add(pluginData);
+            lock (_lock)
+                _data.Add(pluginData);
 
             Save();
         }
@@ -252,10 +255,13 @@ namespace Resto.Front.Api.FenviLix.Core
             if (order != null)
                 pluginDataForUpdate.OrderInfo.OrderHash = OrderHashHelper.GetOrderHash(order);
 
-            var indexOrderData = _data.IndexOf(findedOrderCache);
             // The entry is replaced by reference, so later edits to the passed object change the
             // cache without a lookup.
-            _data[indexOrderData] = pluginDataForUpdate;
+            lock (_lock)
+            {
+                var indexOrderData = _data.IndexOf(findedOrderCache);
+                _data[indexOrderData] = pluginDataForUpdate;
+            }
 
             Save();
         }
@@ -274,6 +280,17 @@ namespace Resto.Front.Api.FenviLix.Core
             pluginData.GuestInfo = null;
             pluginData.AppliedRewards = null;
             UpdateData(pluginData);
+        }
+
+        /// <summary>
+        /// Удаление заказа из кэша.
+        /// </summary>
+        /// <param name="pluginData">Удаляемый заказ.</param>
+        public void RemoveOrder(OrderCache pluginData)
+        {
+            lock (_lock)
+                _data.Remove(pluginData);
+            Save();
         }
 
         /// <summary>
@@ -309,7 +326,9 @@ namespace Resto.Front.Api.FenviLix.Core
             // the threshold and those with no ClosedAt at all. A null ClosedAt fails the "<"
             // comparison, so it needs its own branch. Example: run at day 10, an order closed at
             // day 2 is removed, one closed at day 4 is kept.
-            var removedCount = _data.RemoveAll(entry =>
+            int removedCount;
+            lock (_lock)
+                removedCount = _data.RemoveAll(entry =>
                 entry.ClosedAt < threshold
                 && (entry.OrderInfo?.Status == OrderStatus.Closed || entry.OrderInfo?.Status == OrderStatus.Deleted) 
                 || entry.ClosedAt == null 

@@ -108,6 +108,8 @@ public interface IStorage
     /// <param name="plaginData"></param>
     void RemoveGuestFromOrder(OrderCache plaginData);
 
+    void RemoveOrder(OrderCache pluginData);
+
     /// <summary>
     /// Receive all open orders
     /// </summary>
