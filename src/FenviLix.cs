@@ -650,8 +650,8 @@ namespace Resto.Front.Api.FenviLix
                         return;
                     }
 
-                    SyncRunnerHelper.RunSync(
-                        () => ProcessDeliveryOrderPaymentAsync(deliveryOrder, ctx.op, ctx.viewManager));
+                    SyncRunnerHelper.RunSync(() => ProcessWithLockAsync(ctx.order.Id,
+                        () => ProcessDeliveryOrderPaymentAsync(deliveryOrder, ctx.op, ctx.viewManager)));
                 }
                 else
                 {
@@ -661,8 +661,8 @@ namespace Resto.Front.Api.FenviLix
                     
                     if (!isGuestAlreadyAdded)
                     {
-                        // The lock covers only the menu step; AddPaymentTypeAsync below runs
-                        // outside ProcessWithLockAsync.
+                        // The menu step and AddPaymentTypeAsync below each run under the
+                        // per-order lock.
                         SyncRunnerHelper.RunSync(() => ProcessWithLockAsync(ctx.order.Id,
                             () => HandleMainMenuActionAsync(ctx.viewManager, ctx.order, ctx.op, isGuestAlreadyAdded)));
                     }
@@ -670,7 +670,8 @@ namespace Resto.Front.Api.FenviLix
                     // Checked again rather than reusing isGuestAlreadyAdded, because the menu
                     // above may have just bound a guest; only then is the bonus write-off offered.
                     if (_pridaRoService.OrderHasGuest(ctx.order.Id))
-                        SyncRunnerHelper.RunSync(() => AddPaymentTypeAsync(ctx.order, ctx.op, ctx.viewManager));
+                        SyncRunnerHelper.RunSync(() => ProcessWithLockAsync(ctx.order.Id,
+                            () => AddPaymentTypeAsync(ctx.order, ctx.op, ctx.viewManager)));
                 }
             }
             catch (Exception e)
@@ -805,8 +806,7 @@ namespace Resto.Front.Api.FenviLix
             var isOrderLoyalty = _pridaRoService.OrderHasGuest(order.Id);
             if (!isOrderLoyalty)
             {
-                // No lock is taken here; on the delivery path the menu runs without
-                // ProcessWithLockAsync, unlike the dine-in path.
+                // The caller holds the per-order lock for the whole delivery path.
                 await HandleMainMenuActionAsync(viewManager, order, operationService, isOrderLoyalty);
             }
 

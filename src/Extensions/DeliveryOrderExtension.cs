@@ -37,7 +37,7 @@ namespace Resto.Front.Api.FenviLix.Extensions
                 // Any delivery status not listed above throws rather than being mapped to a
                 // default.
                 default:
-                    throw new NotSupportedException("Unexpected delivery status: " + delivery.Status);
+                    throw new NotSupportedException("Unexpected delivery status: " + delivery.DeliveryStatus);
             }
         }
 

@@ -217,7 +217,7 @@ namespace Resto.Front.Api.FenviLix.Infrastructure
         {
             var url = s_GetGuestByExternalCodeRoute
                 .AppendQueryParam(nameof(request.CrmId), request.CrmId, NullValueHandling.Remove)
-                .AppendQueryParam($"&{nameof(request.ExternalCode)}", request.ExternalCode, NullValueHandling.Remove);
+                .AppendQueryParam(nameof(request.ExternalCode), request.ExternalCode, NullValueHandling.Remove);
 
             return GetAsync<GuestDto>(url, _jsonOptions);
         }

@@ -261,7 +261,7 @@ public sealed class PridaRoHttpClient : IPridaRoHttpClient
     {
         string url = s_GetGuestByExternalCodeRoute
             .AppendQueryParam(nameof(request.CrmId), request.CrmId, NullValueHandling.Remove)
-            .AppendQueryParam("&ExternalCode", request.ExternalCode, NullValueHandling.Remove);
+            .AppendQueryParam(nameof(request.ExternalCode), request.ExternalCode, NullValueHandling.Remove);
 
         return GetAsync<GuestDto>(url, _jsonOptions);
     }

@@ -251,15 +251,14 @@ public static class MapperExtensions
         bool isExternalOrder = false)
     {
         // The universal normalizer runs first, and the plain normalizer runs only when that gives
-        // a blank result. FirstOrDefault returns null when no phone is marked main, and .Value is
-        // then read from that null.
+        // a blank result. Without a client or a main phone the number is empty.
         var sanitizedPhoneNumber =
             PhoneUtils.NormalizeUniversalPhoneNumber(
-                deliveryOrder.Client.Phones.FirstOrDefault(phone => phone.IsMain).Value);
+                deliveryOrder.Client?.Phones.FirstOrDefault(phone => phone.IsMain)?.Value);
         if (string.IsNullOrWhiteSpace(sanitizedPhoneNumber))
         {
             sanitizedPhoneNumber =
-                PhoneUtils.NormalizePhoneNumber(deliveryOrder.Client.Phones.FirstOrDefault(phone => phone.IsMain).Value);
+                PhoneUtils.NormalizePhoneNumber(deliveryOrder.Client?.Phones.FirstOrDefault(phone => phone.IsMain)?.Value);
         }
 
         // Only the phone, the first customer id and the membership flag are cached for the guest.

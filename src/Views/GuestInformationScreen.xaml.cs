@@ -214,7 +214,7 @@ namespace Resto.Front.Api.FenviLix.Views
         private void EditComment_Button_Click(object sender, RoutedEventArgs e)
         {
             // The windows are hidden while the keyboard is open and made visible again after it
-            // returns.
+            // returns or fails.
             _windowManager.HideAllWindows();
             string comment = null;
             try
@@ -233,13 +233,16 @@ namespace Resto.Front.Api.FenviLix.Views
                     comment = ((IViewManager)myView).ShowKeyboard("Редактирование комментария", GuestComment, true, Int32.MaxValue);
                 }
             }
+            finally
+            {
+                _windowManager.VisualizeAllWindows();
+            }
             // A null result means nothing came back from the keyboard, so the old comment is kept.
             // An empty string is not null and does replace the comment.
             if (comment != null)
             {
                 GuestComment = comment;
             }
-            _windowManager.VisualizeAllWindows();
         }
     }
 }

@@ -26,8 +26,7 @@ public sealed class GiftInfo
 
     public override int GetHashCode()
     {
-        // Hashes all fields while Equals compares only Id, so equal gifts with differing fields
-        // can hash differently in hashed collections.
-        return HashCode.Combine(Id, MarketingCampaignId, BraratroRmsDiscountId, Product, Name);
+        // Hashes Id alone, as Equals compares it alone.
+        return Id.GetHashCode();
     }
 }

@@ -62,11 +62,12 @@ namespace Resto.Front.Api.FenviLix.Models.PluginModels
         }
 
         /// <summary>
-        /// Also dereferences Product, so it throws when Product is null.
+        /// Hashes what Equals compares. DisplayName dereferences Product, so it throws when Product
+        /// is null.
         /// </summary>
         public override int GetHashCode()
         {
-            return HashCode.Combine(Id, MarketingCampaignId, BraratroRmsDiscountId, Product, Name, Product.Id, Product.ProductSize);
+            return HashCode.Combine(DisplayName, MarketingCampaignId);
         }
     }
 }

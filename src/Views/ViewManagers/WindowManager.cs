@@ -149,12 +149,10 @@ namespace Resto.Front.Api.FenviLix.Views.ViewManagers
         {
             var guestInformationScreen = await ShowGuestInfoWindowAsync(guestInfo, canAddGuest: true, viewManager);
 
+            // ShowGuestInfoWindowAsync has already removed the window from the list.
             if (guestInformationScreen is null)
                 return false;
             
-            // ShowGuestInfoWindowAsync has already removed one entry, so this removes a second
-            // one, which may be an outer window that is still open.
-            RemoveWindowFromListIfRequired(guestInformationScreen);
             return guestInformationScreen.AddGuest;
         }
 
@@ -248,6 +246,8 @@ namespace Resto.Front.Api.FenviLix.Views.ViewManagers
                 app.Run();
             });
 
+            // A background thread, so the plugin's own UI thread never keeps the process alive.
+            uiThread.IsBackground = true;
             uiThread.SetApartmentState(ApartmentState.STA);
             uiThread.Start();
 
