@@ -595,8 +595,8 @@ namespace PridaRoBackEnd
                 var reward = new
                 {
                     id = campaign.RewardId,
-                    products = campaign.Products ?? new List<GiftProduct>(),
-                    categories = campaign.Categories ?? new List<string>(),
+                    products = campaign.Products,
+                    categories = campaign.Categories,
                     includeModifiers = false,
                     availableRewardsCount = remaining,
                 };

@@ -132,9 +132,11 @@ namespace PridaRoBackEnd
 
         public Guid RewardId { get; set; }
 
-        public List<GiftProduct> Products { get; set; } = new List<GiftProduct>();
+        /// <summary>Null when the campaign names categories only; sent as it is.</summary>
+        public List<GiftProduct> Products { get; set; }
 
-        public List<string> Categories { get; set; } = new List<string>();
+        /// <summary>Null when the campaign names products only; sent as it is.</summary>
+        public List<string> Categories { get; set; }
     }
 
     public sealed class GiftProduct

@@ -6,7 +6,9 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Owin.Hosting;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.FenviLix.Core;
@@ -101,12 +103,24 @@ namespace Resto.Front.Api.FenviLix.Tests
             var big = new string('x', 300 * 1024);
             await store.StoreMetricAsync(new MetricLog("big", DateTime.UtcNow.ToString("o"), big));
             await store.StoreMetricAsync(new MetricLog("big", DateTime.UtcNow.ToString("o"), big));
+            // A file to send whose first line was cut short by a crash.
+            File.WriteAllLines(Path.Combine(metricsDirectory, Settings.Default.MetricToSendDirectoryName, "metrics_torn.log"),
+                new[] { "{\"MetricName\":\"torn", JsonConvert.SerializeObject(new MetricLog("after", DateTime.UtcNow.ToString("o"), 1)) });
 
             var sent = await store.GetStoredMetrics();
             Assert.Contains(sent, m => m.MetricName == BusinessMetricName.LastOrderCreatedDate);
             Assert.Contains(sent, m => m.MetricName == BusinessMetricName.OfflineDurationTotal);
             Assert.Single(sent, m => m.MetricName == "big");
+            Assert.Single(sent, m => m.MetricName == "after");
             Assert.Contains("big", ReadShared(Directory.GetFiles(metricsDirectory, "metrics_*.log").Single()));
+
+            // A store that could not start fails every write: the publisher still waits between passes.
+            var logger = _fixture.Get<IPluginLogger>();
+            var failing = new MetricPublisher(logger, _fixture.Services.GetServices<IMetric>(), new MetricStore(logger));
+            await failing.StartAsync(CancellationToken.None);
+            await Task.Delay(1000);
+            await failing.StopAsync(CancellationToken.None);
+            Assert.Single(_fixture.Host.Log.Entries, e => e.Message.StartsWith("Error while logging metric"));
         }
 
         [Fact]

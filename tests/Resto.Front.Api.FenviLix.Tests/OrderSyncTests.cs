@@ -56,6 +56,8 @@ namespace Resto.Front.Api.FenviLix.Tests
             Assert.Equal(PluginFixture.CoffeeDiscountTypeId, discount.DiscountType.Id);
             Assert.Equal(35m, discount.Total);
 
+            // The guest's client has lost its main phone by the time the order closes.
+            Host.Clients.Single(c => c.Id == guest.Id).Phones.Clear();
             order.Status = OrderStatus.Closed;
             await _service.ProcessFrontOrderAsync(order);
             await _service.ProcessFrontOrderAsync(order);
@@ -63,6 +65,8 @@ namespace Resto.Front.Api.FenviLix.Tests
             {
                 Assert.Equal(1000m + 15.75m, guest.Balance);
             }
+
+            Assert.NotNull(_fixture.Get<IStorage>().GetById(order.Id).ClosedAt);
         }
 
         [Fact]
@@ -105,6 +109,16 @@ namespace Resto.Front.Api.FenviLix.Tests
             Assert.Equal(("DH Bonus", 100m), (payment.Type.Name, payment.Sum));
             Assert.Equal(PluginFixture.GiftDiscountTypeId, Assert.Single(order.AppliedDiscounts).DiscountType.Id);
             Assert.Equal(250m, order.DiscountOn(gift.Id));
+
+            // A customer without a main phone is no member: the order is only cached.
+            var withoutPhone = Host.AddClient("Клиент", null);
+            withoutPhone.Phones.Clear();
+            var plain = Host.AddOrder();
+            plain.OriginName = "Сайт";
+            plain.CustomerIds.Add(withoutPhone.Id);
+            plain.AddProductItem(_fixture.Cappuccino);
+            await _service.ProcessFrontOrderAsync(plain);
+            Assert.NotNull(_fixture.Get<IStorage>().GetById(plain.Id));
         }
 
         // An order is sent again only when something its hash covers has changed.
@@ -156,14 +170,21 @@ namespace Resto.Front.Api.FenviLix.Tests
         public async Task DeliveryOrder_OfANonMember_IsNotSent()
         {
             var delivery = NewDelivery("+79990001122");
+            // A client without a main phone is no member either.
+            var withoutPhone = NewDelivery(null);
+            ((HostClient)withoutPhone.Client).Phones.Clear();
 
-            await _service.ProcessDeliveryAsync(delivery);
-            delivery.DeliveryStatus = DeliveryStatus.Closed;
-            await _service.ProcessDeliveryAsync(delivery);
-
-            lock (_fixture.BackEnd.Sync)
+            foreach (var order in new[] { delivery, withoutPhone })
             {
-                Assert.False(_fixture.Tenant.Orders.ContainsKey(delivery.Id));
+                await _service.ProcessDeliveryAsync(order);
+                order.DeliveryStatus = DeliveryStatus.Closed;
+                await _service.ProcessDeliveryAsync(order);
+
+                Assert.NotNull(_fixture.Get<IStorage>().GetByDeliveryId(order.DeliveryId));
+                lock (_fixture.BackEnd.Sync)
+                {
+                    Assert.False(_fixture.Tenant.Orders.ContainsKey(order.Id));
+                }
             }
         }
 

@@ -56,6 +56,11 @@ namespace Resto.Front.Api.FenviLix.Tests
             Assert.Equal(PluginFixture.GiftDiscountTypeId, discount.DiscountType.Id);
             Assert.Equal(0m, item.ResultSum);
             Assert.Equal(new[] { gift }, _service.GetSelectedRewards(order.Id));
+
+            // The cashier deletes the gift before the order is next sent: it goes out without it.
+            order.Items.Remove(item);
+            await _service.ProcessFrontOrderAsync(order);
+            Assert.Null(_fixture.Get<IStorage>().GetById(order.Id).RewardsToAdd);
         }
 
         [Theory]
@@ -113,7 +118,7 @@ namespace Resto.Front.Api.FenviLix.Tests
         }
 
         [Fact]
-        public async Task AddPaymentType_WithoutAnActiveDhBonusType_FailsAfterItsRetries()
+        public async Task AddPaymentType_WithoutAnActiveDhBonusType_FailsUntilTheTypeIsRegistered()
         {
             _fixture.Host.PaymentTypes.Single().IsActive = false;
             _fixture.Get<IPaymentService>().SetPaymentProcessor(_processor);
@@ -122,6 +127,12 @@ namespace Resto.Front.Api.FenviLix.Tests
             Assert.Throws<FailToAddPaymentTypeException>(() =>
                 _service.AddPaymentType(order.Id, 10m, PluginContext.Operations));
             Assert.Empty(order.Payments);
+
+            // The start registers the type, which the host then has.
+            _fixture.Host.PaymentTypes.Single().IsActive = true;
+            Assert.True(await _fixture.Get<IPaymentService>().EnsurePaymentTypeRegisteredAsync());
+            _service.AddPaymentType(order.Id, 10m, PluginContext.Operations);
+            Assert.Single(order.Payments);
         }
 
         /// <summary>

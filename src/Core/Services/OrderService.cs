@@ -81,9 +81,9 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 return;
             }
 
-            // FirstOrDefault returns null when the client has no main phone, and reading Value on
-            // that null throws before any membership check is made.
-            var clientPhoneNumber = deliveryOrder.Client.Phones.FirstOrDefault(phone => phone.IsMain).Value;
+            // Without a client or a main phone the number is empty, and the membership check
+            // below treats the delivery as one of a non-member.
+            var clientPhoneNumber = deliveryOrder.Client?.Phones.FirstOrDefault(phone => phone.IsMain)?.Value;
             var guestPhoneNumber = GetNormalizedPhoneNumber(clientPhoneNumber);
             
             // This wrapper turns any failure of the membership check into false, so an unreachable
@@ -110,9 +110,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 GuestPhoneNumber = guestPhoneNumber
             };
 
-            // The cache record is written and the guest bound before the remote create call. A
-            // failed call therefore still leaves a member record in the cache, and later status
-            // updates are still sent for it.
+            // The cache record is written and the guest bound before the remote create call; a
+            // failed call removes the record again in the catch below.
             _logger.LogInformation($"PridaRo delivery order [{deliveryOrder.DeliveryId}] was created.");
             var dataToAdd = deliveryOrder.MapToOrderCache(isDhMember: true, isExternalOrder: hasWalletPayment);
             _storage.AddDeliveryOrder(dataToAdd);
@@ -135,9 +134,10 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                     $"id [{deliveryOrder.DeliveryId}] in PridaRo." +
                     $"Rolling back changes.", exception);
                 
-                // Only loyalty already applied to the order in the front is undone here. The cache
-                // record added above is left as it is.
+                // Loyalty already applied to the order in the front is undone, and the cache record
+                // added above is dropped, so the next event for this delivery creates it again.
                 RemoveAppliedLoyalty(deliveryOrder, dataToAdd, createDeliveryOrderResponse);
+                _storage.RemoveOrder(dataToAdd);
             }
         }
 
@@ -463,7 +463,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 return;
             }
             
-            var clientPhoneNumber = client.Phones.FirstOrDefault(phone => phone.IsMain).Value;
+            var clientPhoneNumber = client.Phones.FirstOrDefault(phone => phone.IsMain)?.Value;
             var guestPhoneNumber = GetNormalizedPhoneNumber(clientPhoneNumber);
             
             // Unlike deliveries, a failed membership check is not caught here and reaches the
@@ -635,7 +635,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                     }
                     
                     // Есть ли награды, которые не могут собраться.
-                    var areAnyUnavailableRewards = cachedRecord.AppliedRewards?.Any(ar => !cachedRecord.GuestInfo.Rewards.Any(r => r.MarketingCampaignId == ar.MarketingCampaignId));
+                    var areAnyUnavailableRewards = cachedRecord.AppliedRewards?.Any(ar => cachedRecord.GuestInfo.Rewards?.Any(r => r.MarketingCampaignId == ar.MarketingCampaignId) != true);
                     var areAnyChangeRewards = UpdateRewardsCache(order, cachedRecord);
                     var areAnyRewardChanged = false;
                     if (areAnyUnavailableRewards.HasValue && areAnyUnavailableRewards.Value || areAnyChangeRewards)
@@ -742,9 +742,10 @@ namespace Resto.Front.Api.FenviLix.Core.Services
             if (!cachedRecord.RewardsToAdd.IsNullOrEmpty())
             {
                 var orderItems = order.Items.OfType<IOrderProductItem>();
-                // Each pending reward is tied to the order item that has its item id. If no item
-                // matches, reading Id on the missing item throws.
+                // Each pending reward is tied to the order item that has its item id. A reward
+                // whose item is no longer in the order is not sent.
                 selectedRewardItemsIds = cachedRecord.RewardsToAdd
+                    .Where(g => orderItems.Any(i => i.Id == g.ItemId))
                     .Select(g => new RewardDto
                     {
                         Id = g.Id,
@@ -989,9 +990,10 @@ namespace Resto.Front.Api.FenviLix.Core.Services
         [Obsolete]
         private void SyncGuestPhoneNumber(IClient client)
         {
-            var clientPhone = client.Phones.FirstOrDefault(p => p.IsMain)!;
-            // Empty numbers and numbers that are already valid are left unchanged.
-            if (string.IsNullOrWhiteSpace(clientPhone.Value) || PhoneUtils.IsNumberValid(clientPhone.Value))
+            var clientPhone = client.Phones.FirstOrDefault(p => p.IsMain);
+            // A missing main phone, empty numbers and numbers that are already valid are left
+            // unchanged.
+            if (string.IsNullOrWhiteSpace(clientPhone?.Value) || PhoneUtils.IsNumberValid(clientPhone.Value))
             {
                 return;
             }

@@ -14,7 +14,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services
 {
     /// <summary>
     /// Keeps the bonus payment type for one processor and adds or removes it on orders. The type is
-    /// looked up only in SetPaymentProcessor, so the other members rely on that call coming first.
+    /// looked up in SetPaymentProcessor and again after a registration, so the other members rely
+    /// on SetPaymentProcessor coming first.
     /// </summary>
     public sealed class PaymentService : IPaymentService
     {
@@ -78,8 +79,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services
         }
 
         /// <summary>
-        /// A cached type counts as registered. Even after a successful registration the cache stays
-        /// null, because only SetPaymentProcessor fills it.
+        /// A cached type counts as registered. After a successful registration the type is looked up
+        /// again for the cache.
         /// </summary>
         public async Task<bool> EnsurePaymentTypeRegisteredAsync()
         {
@@ -91,6 +92,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
             _logger.LogInformation($"Payment type {Constants.PridaRoPaymentTypeName} was not found, try to register.");
             if (await CreatePaymentTypeAsync())
             {
+                SetPaymentProcessor(_paymentProcessor!);
                 return true;
             }
 
@@ -105,7 +107,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
         }
 
         /// <summary>
-        /// Null until SetPaymentProcessor finds an active type for the processor's key.
+        /// Null until an active type for the processor's key is found.
         /// </summary>
         public IPaymentType GetPaymentType() =>
             _dhPaymentType!;

@@ -261,7 +261,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
             if (rewardsToRemove.IsNullOrEmpty())
             {
                 rewardsToRemove = cachedRecord.AppliedRewards?
-                    .Where(ar => !cachedRecord.GuestInfo.Rewards.Any(r => r.MarketingCampaignId == ar.MarketingCampaignId))
+                    .Where(ar => cachedRecord.GuestInfo.Rewards?.Any(r => r.MarketingCampaignId == ar.MarketingCampaignId) != true)
                     .ToList();
             }
 
@@ -435,10 +435,10 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 // Codes are compared with == here, which for strings is also an ordinal
                 // comparison.
                 var productsByMarketingProgram = availableProducts
-                    .Where(p => marketingProgramProduct.ProductInfo.AvailableProducts
-                                    .Any(ap => ap.Code == p.Number) ||
-                                marketingProgramProduct.ProductInfo.AvailableProductCategories
-                                    .Any(pc => string.Equals(pc.DisplayName, p.Category?.Name, StringComparison.Ordinal)));
+                    .Where(p => marketingProgramProduct.ProductInfo.AvailableProducts?
+                                    .Any(ap => ap.Code == p.Number) == true ||
+                                marketingProgramProduct.ProductInfo.AvailableProductCategories?
+                                    .Any(pc => string.Equals(pc.DisplayName, p.Category?.Name, StringComparison.Ordinal)) == true);
 
                 marketingProgram.Rewards = GetRewardsInfo(productsByMarketingProgram, marketingProgramProduct);
 
@@ -643,7 +643,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services
         {
             var result = new List<PluginRewardInfo>();
             // словарик: код товара -> строковая регистрозависимая хешсет имен размеров 
-            var rewardSizesDict = marketingProgramProduct.ProductInfo.AvailableProducts
+            // A reward given by categories alone has no product list and names no sizes.
+            var rewardSizesDict = (marketingProgramProduct.ProductInfo.AvailableProducts ?? new List<AvailableProduct>())
                 .Where(ap => !string.IsNullOrWhiteSpace(ap.SizeName))
                 .GroupBy(ap => ap.Code)
                 .ToDictionary(g => g.Key, ps => new HashSet<string>(

@@ -70,8 +70,9 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Metrics
 				catch (Exception ex)
 				{
 					// A failure inside one pass is logged, and the loop carries on with the next
-					// pass.
+					// pass after the usual delay.
 					_logger.LogError("Error while logging metric", ex);
+					await Task.Delay(Interval, stoppingToken);
 				}
 			}
 		}

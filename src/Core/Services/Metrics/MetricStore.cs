@@ -133,7 +133,17 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Metrics
 									continue;
 								}
 
-								MetricLog? metricLog = JsonConvert.DeserializeObject<MetricLog>(line);
+								// A malformed line, such as one cut short by a crash, is skipped.
+								MetricLog? metricLog;
+								try
+								{
+									metricLog = JsonConvert.DeserializeObject<MetricLog>(line);
+								}
+								catch (JsonException)
+								{
+									continue;
+								}
+
 								if (metricLog is null)
 								{
 									continue;

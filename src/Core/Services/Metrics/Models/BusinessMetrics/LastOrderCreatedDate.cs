@@ -13,14 +13,23 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Metrics.Models.BusinessMetrics
 		private readonly object _lock = new object();
 		private DateTimeOffset _date;
 
-		public DateTimeOffset Date => _date;
+		public DateTimeOffset Date
+		{
+			get
+			{
+				lock (_lock)
+				{
+					return _date;
+				}
+			}
+		}
 		public string Name => BusinessMetricName.LastOrderCreatedDate;
 
 		public TimeSpan LogInterval { get; } = TimeSpan.FromSeconds(60);
 
 		public void SetValue(DateTimeOffset date)
 		{
-			// The lock covers writes only; Date reads _date without taking the lock.
+			// Date reads under the same lock, so it never sees half of a write.
 			lock (_lock)
 			{
 				_date = date;
