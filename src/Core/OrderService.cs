@@ -508,7 +508,7 @@ namespace Resto.Front.Api.FenviLix.Core
 				return;
 			}
 
-			IOrder orderToUpdate = operationService.GetOrderById(orderId);
+			IOrder orderToUpdate = null;
 
 			bool result = false;
 			// The payment submission is tried at most RetryCount times, each time on the order as
