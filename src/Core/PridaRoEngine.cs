@@ -64,9 +64,7 @@ namespace Resto.Front.Api.FenviLix.Core
                 var guestsResult = await _httpClient.GetGuestsByPhone4LastDigitsAsync(request, timeoutToken.Token);
                 // Returns null when the service returns null, not an empty list; callers must
                 // handle both.
-                var foundGuests = guestsResult?.FoundGuests.Select(g=>g.MapToSimplifiedGuestInfo()).ToList();
-
-                return foundGuests;
+                return guestsResult?.FoundGuests.Select(g=>g.MapToSimplifiedGuestInfo()).ToList();
             }
         }
         public Task SendVkCodeToGuestAsync(Guid guestId)
@@ -223,8 +221,7 @@ namespace Resto.Front.Api.FenviLix.Core
             if (order == null) return null;
             
             // The payment type is matched by its display name.
-            var isPaymentTypeAdded = order.Payments.Any(p => p.Type.Name == Constants.PridaRoPaymentTypeName);
-            return isPaymentTypeAdded;
+            return order.Payments.Any(p => p.Type.Name == Constants.PridaRoPaymentTypeName);
         }
         public bool RemoveGuestWithRewards(Front.Api.Data.Orders.IOrder order, IOperationService operationService)
         {
