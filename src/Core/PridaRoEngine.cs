@@ -223,7 +223,7 @@ namespace Resto.Front.Api.FenviLix.Core
             // The payment type is matched by its display name.
             return order.Payments.Any(p => p.Type.Name == Constants.PridaRoPaymentTypeName);
         }
-        public bool RemoveGuestWithRewards(Front.Api.Data.Orders.IOrder order, IOperationService operationService)
+        public bool RemoveGuestWithRewards(IOrder order, IOperationService operationService)
         {
             var cachedRecord = _storage.GetById(order.Id);
             if (cachedRecord == null) return false;
@@ -234,7 +234,7 @@ namespace Resto.Front.Api.FenviLix.Core
             // guest.
             var guestId = order.CustomerIds.FirstOrDefault(c => c == cachedRecord.GetGuestId());
             
-            if (guestId != default && guestId != Guid.Empty)
+            if (guestId != Guid.Empty)
             {
                 client = _pluginContextService.TryGetClientById(guestId);
                 if (client == null)

@@ -374,8 +374,6 @@ namespace Resto.Front.Api.FenviLix.Core
                         order,
                         client,
                         _pluginContextService.GetDefaultCredentials());
-
-                    return;
                 });
 
                 // If the client removal fails, the cache and the loyalty service are left
