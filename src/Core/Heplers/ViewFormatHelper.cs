@@ -100,23 +100,23 @@ namespace Resto.Front.Api.FenviLix.Core.Heplers
             if (phoneNumber.Length != 11)
                 throw new InvalidPhoneNumberException(phoneNumber);
 
-            char[] s = new char[phoneNumber.Length - 10];
-            char[] s2 = new char[4];
+            char[] countryCode = new char[phoneNumber.Length - 10];
+            char[] lastDigits = new char[4];
 
-            // This copies the last four characters in order: i runs from 10 down to 7 into s2[3]
-            // to s2[0].
+            // This copies the last four characters in order: i runs from 10 down to 7 into
+            // lastDigits[3] to lastDigits[0].
             for (int i = phoneNumber.Length - 1; i > phoneNumber.Length - 4 - 1; i--)
             {
-                s2[4 - (phoneNumber.Length - i)] = phoneNumber[i];
+                lastDigits[4 - (phoneNumber.Length - i)] = phoneNumber[i];
             }
 
             for (int i = 0; i < phoneNumber.Length - 10; i++)
             {
-                s[i] = phoneNumber[i];
+                countryCode[i] = phoneNumber[i];
             }
 
             // An example: "79161234567" gives "+7 XXX-XXX-4567".
-            return string.Format("+{0} XXX-XXX-{1}", new string(s), new string(s2));
+            return string.Format("+{0} XXX-XXX-{1}", new string(countryCode), new string(lastDigits));
         }
     }
 }
