@@ -246,8 +246,8 @@ namespace Resto.Front.Api.FenviLix.Core
         {
             // Data for an order not yet cached is dropped silently; UpsertOrder is the path that
             // adds new orders.
-            var findedOrderCache = _data.FirstOrDefault(pd => pd.GetOrderId() == pluginDataForUpdate.GetOrderId());
-            if (findedOrderCache == null)
+            var foundOrderCache = _data.FirstOrDefault(pd => pd.GetOrderId() == pluginDataForUpdate.GetOrderId());
+            if (foundOrderCache == null)
                 return;
 
             // The hash is recomputed only when the order is given; otherwise the hash carried by
@@ -259,7 +259,7 @@ namespace Resto.Front.Api.FenviLix.Core
             // cache without a lookup.
             lock (_lock)
             {
-                var indexOrderData = _data.IndexOf(findedOrderCache);
+                var indexOrderData = _data.IndexOf(foundOrderCache);
                 _data[indexOrderData] = pluginDataForUpdate;
             }
 

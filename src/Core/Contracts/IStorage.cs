@@ -105,8 +105,8 @@ public interface IStorage
     /// <summary>
     /// Delete guest from storage
     /// </summary>
-    /// <param name="plaginData"></param>
-    void RemoveGuestFromOrder(OrderCache plaginData);
+    /// <param name="pluginData"></param>
+    void RemoveGuestFromOrder(OrderCache pluginData);
 
     void RemoveOrder(OrderCache pluginData);
 
