@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Resto.Front.Api.FenviLix.Core.Services.Metrics.Constants;
 using Resto.Front.Api.FenviLix.Core.Services.Metrics.Contracts;
 
 namespace Resto.Front.Api.FenviLix.Core.Services.Metrics
@@ -32,7 +33,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Metrics
 			try
 			{
 				Process currentProcess = Process.GetCurrentProcess();
-				PerformanceCounterCategory counterCategory = new PerformanceCounterCategory("Process");
+				PerformanceCounterCategory counterCategory = new PerformanceCounterCategory(PerformanceCounterCategories.Process);
 				string[] instanceNames = counterCategory.GetInstanceNames();
 
 				foreach (string instanceName in instanceNames)
@@ -41,7 +42,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Metrics
 					{
 						// The final argument opens the counter read-only, so this scan can never
 						// change counter data.
-						using (PerformanceCounter processIdCounter = new PerformanceCounter("Process", "ID Process", instanceName, true))
+						using (PerformanceCounter processIdCounter = new PerformanceCounter(PerformanceCounterCategories.Process, "ID Process", instanceName, true))
 						{
 							// "ID Process" holds the process id, so a match identifies this
 							// process even when several instances share the same executable name.

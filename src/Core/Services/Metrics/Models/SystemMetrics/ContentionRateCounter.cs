@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Resto.Front.Api.FenviLix.Core.Services.Metrics.Constants;
 using Resto.Front.Api.FenviLix.Core.Services.Metrics.Contracts;
 
 namespace Resto.Front.Api.FenviLix.Core.Services.Metrics.Models.SystemMetrics
@@ -11,8 +12,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Metrics.Models.SystemMetrics
 	{
 		private readonly PerformanceCounter _performanceCounter;
 
-		public string Category => ".NET CLR LocksAndThreads";
-		public string Name => "Contention Rate / sec";
+		public string Category => PerformanceCounterCategories.LocksAndThreads;
+		public string Name => PerformanceCounterNames.ContentionRate;
 
 		public TimeSpan LogInterval { get; } = TimeSpan.FromSeconds(5);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Resto.Front.Api.FenviLix.Core.Services.Metrics.Constants;
 using Resto.Front.Api.FenviLix.Core.Services.Metrics.Contracts;
 
 namespace Resto.Front.Api.FenviLix.Core.Services.Metrics.Models.SystemMetrics
@@ -11,8 +12,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Metrics.Models.SystemMetrics
 	{
 		private readonly PerformanceCounter _performanceCounter;
 
-		public string Category => ".NET CLR Memory";
-		public string Name => "# Gen 2 Collections";
+		public string Category => PerformanceCounterCategories.Memory;
+		public string Name => PerformanceCounterNames.Gen2Collections;
 
 		/// <summary>
 		/// The counter only grows, so sampling once a minute is enough to follow its trend.

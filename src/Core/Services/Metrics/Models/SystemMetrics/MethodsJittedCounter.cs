@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Resto.Front.Api.FenviLix.Core.Services.Metrics.Constants;
 using Resto.Front.Api.FenviLix.Core.Services.Metrics.Contracts;
 
 namespace Resto.Front.Api.FenviLix.Core.Services.Metrics.Models.SystemMetrics
@@ -11,8 +12,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Metrics.Models.SystemMetrics
 	{
 		private readonly PerformanceCounter _performanceCounter;
 
-		public string Category => ".NET CLR JIT";
-		public string Name => "# of Methods JITted";
+		public string Category => PerformanceCounterCategories.Jit;
+		public string Name => PerformanceCounterNames.MethodsJitted;
 
 		/// <summary>
 		/// The counter only grows, and once a minute is enough to follow its trend.

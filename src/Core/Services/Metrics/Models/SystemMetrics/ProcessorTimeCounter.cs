@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Resto.Front.Api.FenviLix.Core.Services.Metrics.Constants;
 using Resto.Front.Api.FenviLix.Core.Services.Metrics.Contracts;
 
 namespace Resto.Front.Api.FenviLix.Core.Services.Metrics.Models.SystemMetrics
@@ -12,8 +13,8 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Metrics.Models.SystemMetrics
 	{
 		private readonly PerformanceCounter _performanceCounter;
 		
-		public string Category => "Process";
-		public string Name => "% Processor Time";
+		public string Category => PerformanceCounterCategories.Process;
+		public string Name => PerformanceCounterNames.ProcessorTime;
 
 		public TimeSpan LogInterval { get; } = TimeSpan.FromSeconds(5);
 
