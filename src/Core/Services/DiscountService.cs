@@ -369,7 +369,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
 
                 // Per-item sums that are zero or negative are dropped, so only items with a
                 // positive amount receive the discount.
-                var productList = discount.Discounts
+                var itemDiscountSums = discount.Discounts
                     .Select(d => (d.OrderItemId, d.DiscountSum))
                     .Where(d => d.DiscountSum > 0)
                     .ToList();
@@ -378,7 +378,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 // limits it to the listed items.
                 editSession.AddFlexibleSumDiscount(discount.TotalSum, discountType, order);
                 editSession.ChangeSelectiveDiscount(
-                    productList,
+                    itemDiscountSums,
                     order,
                     discountType);
                 
@@ -416,7 +416,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                     throw new Exception($"Discount type with id: {discount.BraratroRmsDiscountId} was not found");
                 }
 
-                var productList = discount.Discounts
+                var itemDiscountSums = discount.Discounts
                     .Select(d => (d.OrderItemId, d.DiscountSum))
                     .Where(d => d.DiscountSum > 0)
                     .ToList();
@@ -426,7 +426,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 if (appliedDiscountTypeIds.Contains(discount.BraratroRmsDiscountId))
                 {
                     editSession.ChangeSelectiveDiscount(
-                        productList,
+                        itemDiscountSums,
                         order,
                         discountType);
                 }
@@ -434,7 +434,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 {
                     editSession.AddFlexibleSumDiscount(discount.TotalSum, discountType, order);
                     editSession.ChangeSelectiveDiscount(
-                        productList,
+                        itemDiscountSums,
                         order,
                         discountType);
                 }

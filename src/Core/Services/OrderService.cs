@@ -738,13 +738,13 @@ namespace Resto.Front.Api.FenviLix.Core.Services
         
         private Task<LoyaltyCalculationResponse> UpdateOrderAsync(IOrder order, OrderCache cachedRecord)
         {
-            RewardDto[] selectedRewardItemsIds = null;
+            RewardDto[] selectedRewards = null;
             if (!cachedRecord.RewardsToAdd.IsNullOrEmpty())
             {
                 var orderItems = order.Items.OfType<IOrderProductItem>();
                 // Each pending reward is tied to the order item that has its item id. A reward
                 // whose item is no longer in the order is not sent.
-                selectedRewardItemsIds = cachedRecord.RewardsToAdd
+                selectedRewards = cachedRecord.RewardsToAdd
                     .Where(g => orderItems.Any(i => i.Id == g.ItemId))
                     .Select(g => new RewardDto
                     {
@@ -758,7 +758,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 CrmId = _crmId,
                 Order = order.MapToOrder(),
                 GuestId = cachedRecord.GetGuestId(),
-                SelectedRewards = selectedRewardItemsIds
+                SelectedRewards = selectedRewards
             };
 
             // Delivery orders also send their delivery data, so the update does not lose delivery

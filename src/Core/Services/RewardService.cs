@@ -105,10 +105,10 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 // These are product ids, not item ids. Existing discount sums for items of these
                 // products are dropped, so a product being removed and re-added in the same call
                 // is not discounted twice.
-                var rewardIdsToRemove = rewardsToRemove?.Select(r => r.Product.Id).ToHashSet() ?? new HashSet<Guid>();
+                var productIdsToRemove = rewardsToRemove?.Select(r => r.Product.Id).ToHashSet() ?? new HashSet<Guid>();
                 if (!rewardsToAddIsNullOrEmpty)
                 {
-                    AddRewardsToOrder(rewardsToAdd, rewardIdsToRemove, curOrder, guest, operationService, editSession);
+                    AddRewardsToOrder(rewardsToAdd, productIdsToRemove, curOrder, guest, operationService, editSession);
                 }
 
                 // The cache is written before SubmitChanges. If the submit throws, the catch block
@@ -241,9 +241,9 @@ namespace Resto.Front.Api.FenviLix.Core.Services
         public void RemoveUnavailableRewards((
             IOrder order,
             IOperationService operationService,
-            IViewManager viewManager) callback)
+            IViewManager viewManager) context)
         {
-            var cachedRecord = _storage.GetById(callback.order.Id);
+            var cachedRecord = _storage.GetById(context.order.Id);
 
             if (cachedRecord == null)
             {
@@ -267,18 +267,18 @@ namespace Resto.Front.Api.FenviLix.Core.Services
 
             // Items are deleted through a submitted session only when the order still holds an
             // item with a stored ItemId. Otherwise the cache is only updated, without a session.
-            if (HasOrderRewardsToRemove(callback.order, rewardsToRemove))
+            if (HasOrderRewardsToRemove(context.order, rewardsToRemove))
             {
-                RemoveRewardsFromOrder(callback.order, cachedRecord, callback.operationService, rewardsToRemove!);
+                RemoveRewardsFromOrder(context.order, cachedRecord, context.operationService, rewardsToRemove!);
             }
             else
             {
-                RemoveRewards(cachedRecord, callback.order, callback.operationService, rewardsToRemove);
+                RemoveRewards(cachedRecord, context.order, context.operationService, rewardsToRemove);
             }
 
             // Discounts are removed in a separate session after the items, so this runs even when
             // no reward items remained in the order.
-            RemoveRewardDiscounts(callback.order, callback.operationService, rewardsToRemove);
+            RemoveRewardDiscounts(context.order, context.operationService, rewardsToRemove);
 
             // Rewards are kept or dropped by campaign id, so every applied reward of a removed
             // campaign leaves the cache.
@@ -286,7 +286,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 .Where(ar => !rewardsToRemove!.Any(r => r.MarketingCampaignId == ar.MarketingCampaignId))
                 .ToList();
 
-            _storage.UpdateData(cachedRecord, callback.order);
+            _storage.UpdateData(cachedRecord, context.order);
         }
 
         public void RemoveAppliedRewards(
@@ -493,7 +493,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
 
         private void AddRewardsToOrder(
             List<PluginRewardInfo> rewardsToAdd,
-            HashSet<Guid> rewardIdsToRemove,
+            HashSet<Guid> productIdsToRemove,
             IOrder order,
             IOrderGuestItem guest,
             IOperationService operationService,
@@ -513,10 +513,10 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 var existingFlexibleSumDiscount = order.AppliedDiscounts
                     .FirstOrDefault(d => d.Discount.DiscountType.Id == discountType.Id);
 
-                var allProductIdsAndDiscountSums = GetExistingRewardDiscountSums(
+                var itemDiscountSums = GetExistingRewardDiscountSums(
                     order,
                     discountType,
-                    rewardIdsToRemove);
+                    productIdsToRemove);
 
                 foreach (var reward in rewardGroups)
                 {
@@ -542,10 +542,10 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                     // Each new item carries its full price as its discount, which makes the gift
                     // free. For example, two gifts at 150 and 90 plus an existing 200 give a
                     // discount sum of 440.
-                    allProductIdsAndDiscountSums.Add((itemId, product.Price));
+                    itemDiscountSums.Add((itemId, product.Price));
                 }
 
-                var discountsSum = allProductIdsAndDiscountSums.Sum(p => p.Item2);
+                var discountsSum = itemDiscountSums.Sum(p => p.Item2);
 
                 // A flexible discount of this type that is already on the order is kept, not added
                 // again. Only its per-item split is replaced below, with the old item sums plus
@@ -555,7 +555,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                     editSession.AddFlexibleSumDiscount(discountsSum, discountType, order);
                 }
 
-                editSession.ChangeSelectiveDiscount(allProductIdsAndDiscountSums, order, discountType);
+                editSession.ChangeSelectiveDiscount(itemDiscountSums, order, discountType);
             }
         }
 

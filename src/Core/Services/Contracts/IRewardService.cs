@@ -21,7 +21,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services.Contracts
 
         void ApplyRewardsToExternalOrder(IOrder order, OrderCache cachedRecord, IReadOnlyCollection<AppliedRewardDto> appliedRewards);
 
-        void RemoveUnavailableRewards((IOrder order, IOperationService operationService, IViewManager viewManager) callback);
+        void RemoveUnavailableRewards((IOrder order, IOperationService operationService, IViewManager viewManager) context);
 
         void RemoveAppliedRewards(OrderCache cachedRecord, IOrder order, IOperationService operationService);
 
