@@ -393,7 +393,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 .Select(c => c.DisplayName)
                 .ToList();
 
-            var rewardProguctCodes = cachedRecord.GuestInfo.Rewards
+            var rewardProductCodes = cachedRecord.GuestInfo.Rewards
                 .Where(r => r.ProductInfo.AvailableProducts is not null)
                 .SelectMany(r => r.ProductInfo.AvailableProducts)
                 .Select(p => p.Code)
@@ -403,15 +403,15 @@ namespace Resto.Front.Api.FenviLix.Core.Services
             // number against any reward of any campaign. The per-campaign split happens below.
             var marketingProgramProducts = _productsByProductId
                 .Where(p => rewardCategories.Any(c => string.Equals(c, p.Value.Category?.Name, StringComparison.Ordinal)) ||
-                            rewardProguctCodes.Any(pc => string.Equals(pc, p.Value.Number, StringComparison.Ordinal)))
+                            rewardProductCodes.Any(pc => string.Equals(pc, p.Value.Number, StringComparison.Ordinal)))
                 .Select(p => p.Value);
 
             var availableProducts = new List<IProduct>();
-            foreach (var iProduct in marketingProgramProducts)
+            foreach (var product in marketingProgramProducts)
             {
                 // The product is re-read rather than taken from the menu snapshot, so the active
                 // flag and price reflect the current state.
-                var refreshedProduct = _pluginContextService.GetProductById(iProduct.Id);
+                var refreshedProduct = _pluginContextService.GetProductById(product.Id);
                 // Only the size-less stop-list entry is checked here. Products must also be active
                 // and have a price above zero, so free or stopped items are never offered.
                 if (refreshedProduct.IsActive &&
@@ -500,7 +500,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
             IEditSession editSession)
         {
             // Rewards without a discount id are not grouped, so they are never added to the order.
-            var groupsByDiscountRewards = GetGroupsByDiscontRewards(rewardsToAdd);
+            var groupsByDiscountRewards = GetGroupsByDiscountRewards(rewardsToAdd);
             foreach (var rewardGroups in groupsByDiscountRewards)
             {
                 var discountType = operationService.GetDiscountTypeById(rewardGroups.Key);
@@ -586,7 +586,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 .ToList();
         }
 
-        private IEnumerable<IGrouping<Guid, PluginRewardInfo>> GetGroupsByDiscontRewards(
+        private IEnumerable<IGrouping<Guid, PluginRewardInfo>> GetGroupsByDiscountRewards(
             List<PluginRewardInfo> rewards)
         {
             return rewards
