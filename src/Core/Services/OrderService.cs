@@ -626,9 +626,9 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                         // order; otherwise the actions are skipped but still count as a change.
                         _pluginContextService.TryEditCurrentOrder((ctx) =>
                         {
-                            if (ctx.Item1.Id == order.Id)
+                            if (ctx.order.Id == order.Id)
                             {
-                                _discountService.ApplyDiscounts(ctx.Item1, cachedRecord, ctx.Item2, discountActions);
+                                _discountService.ApplyDiscounts(ctx.order, cachedRecord, ctx.operationService, discountActions);
                             }
                         });
                         isAnyDiscountChanged = true;
@@ -894,7 +894,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
             {
                 _pluginContextService.ExecuteContinuousOperation(operations =>
                 {
-                    _rewardService.RemoveAppliedLoyalty(cachedRecord, ctx.Item1, ctx.Item2);
+                    _rewardService.RemoveAppliedLoyalty(cachedRecord, ctx.order, ctx.operationService);
                 });
             });
             // The cache still holds the guest until the remote call succeeds; if that call throws,
