@@ -133,11 +133,9 @@ namespace Resto.Front.Api.FenviLix.Core.Services
             var text = _printSettings.CallToActionText;
            
             // Тег <center> центрирует содержимое, тег <qrcode> печатает QR-код.
-            var element = new XElement("center",
+            return new XElement("center",
                 new XElement("qrcode", link),
                 text);
-
-            return element;
         }
 
         /// <summary>

@@ -250,9 +250,7 @@ namespace Resto.Front.Api.FenviLix.Core.Services
                 return;
             }
 
-            List<PluginRewardInfo>? rewardsToRemove = null;
-
-            rewardsToRemove = cachedRecord.AppliedRewards?
+            List<PluginRewardInfo>? rewardsToRemove = cachedRecord.AppliedRewards?
                 .Where(ar => ar.ShouldDelete)
                 .ToList();
 
