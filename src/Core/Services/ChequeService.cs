@@ -157,6 +157,6 @@ namespace Resto.Front.Api.FenviLix.Core.Services
         /// </summary>
         /// <param name="order">Заказ для печати.</param>
         /// <returns>true - если заказа нет или он удалён.</returns>
-        private bool CanSkipPrintOrder(IOrder order) => !(order is IOrder o) || o.Status == OrderStatus.Deleted;
+        private bool CanSkipPrintOrder(IOrder order) => order is null || order.Status == OrderStatus.Deleted;
     }
 }
