@@ -437,12 +437,12 @@ public static class MapperExtensions
 
         // The compound amount is split evenly across the components, so 1 item with 2 components
         // gives 0.5 each. An empty component list divides by zero and throws.
-        decimal tempAmount = compoundItem.Amount / components.Count;
+        decimal componentAmount = compoundItem.Amount / components.Count;
 
         var orderItems = new List<OrderItem>();
         foreach (IOrderCompoundItemComponent component in components)
         {
-            orderItems.Add(component.MapToOrderItem(compoundItem, tempAmount));
+            orderItems.Add(component.MapToOrderItem(compoundItem, componentAmount));
             orderItems.AddRange(MapModifiersToOrderItems(component.Modifiers, component.Id, OrderItemType.Modifier));
         }
 
@@ -554,21 +554,21 @@ public static class MapperExtensions
     /// define value equality. Null category or product lists stay null rather than becoming empty
     /// lists.
     /// </summary>
-    private static ProductInfo? MapToProductInfo(AvailableRewardDto? product)
+    private static ProductInfo? MapToProductInfo(AvailableRewardDto? availableReward)
     {
-        if (product is null)
+        if (availableReward is null)
         {
             return null;
         }
 
         return new ProductInfo
         {
-            AvailableProductCategories = product.Categories
+            AvailableProductCategories = availableReward.Categories
                 ?.Select(c => new AvailableProductCategory
                 {
                     DisplayName = c
                 }).Distinct().ToList(),
-            AvailableProducts = product.Products
+            AvailableProducts = availableReward.Products
                 ?.Select(ap
                     => new AvailableProduct
                     {
