@@ -11,17 +11,17 @@ namespace System.Runtime.CompilerServices
         /// <summary>
         /// A single flag applies to the whole type.
         /// </summary>
-        public NullableAttribute(byte a)
+        public NullableAttribute(byte flag)
         {
-            NullableFlags = new byte[] { a };
+            NullableFlags = new byte[] { flag };
         }
 
         /// <summary>
         /// The array holds one flag for each nested type position.
         /// </summary>
-        public NullableAttribute(byte[] a)
+        public NullableAttribute(byte[] flags)
         {
-            NullableFlags = a;
+            NullableFlags = flags;
         }
     }
     /// <summary>
@@ -32,9 +32,9 @@ namespace System.Runtime.CompilerServices
     {
         public readonly byte Flag;
 
-        public NullableContextAttribute(byte a)
+        public NullableContextAttribute(byte flag)
         {
-            Flag = a;
+            Flag = flag;
         }
     }
 }
