@@ -341,7 +341,7 @@ namespace Resto.Front.Api.FenviLix
             // Network checks use a dedicated client with a 5 second timeout so an unreachable host
             // does not stall the connection monitor.
             _pluginServices.AddHttpClient(Constants.CheckNetworkHttpClient)
-                .ConfigureHttpClient(settings => { settings.Timeout = TimeSpan.FromSeconds(5); });
+                .ConfigureHttpClient(httpClient => { httpClient.Timeout = TimeSpan.FromSeconds(5); });
 
             _pluginServices.AddScoped<BraratroWaiterController>();
 
