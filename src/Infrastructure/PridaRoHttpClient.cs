@@ -216,9 +216,7 @@ public sealed class PridaRoHttpClient : IPridaRoHttpClient
 
         response.EnsureSuccessStatusCode();
 
-        var content =
-            await response.Content.ReadFromJsonAsync<CreateDeliveryOrderResponse>();
-        return content;
+        return await response.Content.ReadFromJsonAsync<CreateDeliveryOrderResponse>();
     }
 
     public Task CloseDeliveryOrderAsync(CloseDeliveryOrderRequest request) =>
@@ -233,9 +231,7 @@ public sealed class PridaRoHttpClient : IPridaRoHttpClient
         // PostAsync has already thrown on a non-success status, so this body always comes from a
         // 2xx response.
         var response = await PostAsync(s_RegisterPaymentTypeRoute, request);
-        var content =
-            await response.Content.ReadFromJsonAsync<RegisterPaymentTypeResponse>();
-        return content;
+        return await response.Content.ReadFromJsonAsync<RegisterPaymentTypeResponse>();
     }
 
     #endregion
@@ -307,9 +303,7 @@ public sealed class PridaRoHttpClient : IPridaRoHttpClient
 
         response.EnsureSuccessStatusCode();
 
-        var content =
-            await response.Content.ReadFromJsonAsync<CreateOrderResponse>();
-        return content;
+        return await response.Content.ReadFromJsonAsync<CreateOrderResponse>();
     }
 
     public async Task<LoyaltyCalculationResponse> UpdateOrderAsync(UpdateOrderRequest request)
@@ -318,9 +312,7 @@ public sealed class PridaRoHttpClient : IPridaRoHttpClient
 
         response.EnsureSuccessStatusCode();
 
-        var content =
-            await response.Content.ReadFromJsonAsync<LoyaltyCalculationResponse>();
-        return content;
+        return await response.Content.ReadFromJsonAsync<LoyaltyCalculationResponse>();
     }
 
     public Task CloseOrderAsync(CloseOrderRequest request) =>
@@ -443,10 +435,9 @@ public sealed class PridaRoHttpClient : IPridaRoHttpClient
 
         EnsureSuccessStatusCode<LoginTerminalResponse>(response);
 
-        var content = await response.Content.ReadFromJsonAsync<LoginTerminalResponse>(
+        return await response.Content.ReadFromJsonAsync<LoginTerminalResponse>(
             _jsonOptions,
             token);
-        return content;
     }
 
     private Task<HttpResponseMessage> PostAsync<TModel>(
@@ -495,8 +486,7 @@ public sealed class PridaRoHttpClient : IPridaRoHttpClient
             ct => CreateHttpClient().GetAsync(uri, ct),
             token);
 
-        var content = await response.Content.ReadFromJsonAsync<TModel>(options, token);
-        return content;
+        return await response.Content.ReadFromJsonAsync<TModel>(options, token);
     }
 
     /// <summary>
@@ -556,12 +546,10 @@ public sealed class PridaRoHttpClient : IPridaRoHttpClient
         {
             // Each attempt gets its token from Polly, so cancelling the caller's token reaches
             // every attempt.
-            var response = await _policyProvider.HttpRetryPolicy.ExecuteAsync(
+            return await _policyProvider.HttpRetryPolicy.ExecuteAsync(
                 (_, ct) => action(ct),
                 new Polly.Context(modelName),
                 token);
-
-            return response;
         }
         catch (Exception ex)
         {
