@@ -50,7 +50,7 @@ public static class MapperExtensions
 
         // Address is always created, even when the POS delivery has no address. Its three names
         // then stay null, so readers check the names rather than Address itself.
-        var result = new Delivery
+        return new Delivery
         {
             Id = frontDeliveryOrder.DeliveryId,
             Type = MapDeliveryType(frontDeliveryOrder.OrderType),
@@ -69,7 +69,6 @@ public static class MapperExtensions
                 StreetName = frontDeliveryOrder.Address?.Street?.Name
             }
         };
-        return result;
     }
 
     /// <summary>
