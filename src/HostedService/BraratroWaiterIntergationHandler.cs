@@ -61,7 +61,7 @@ namespace Resto.Front.Api.FenviLix.HostedService
 
                 return new CheckinResponse()
                 {
-                    WaiterMessage = "В заказе уже существует гость"
+                    WaiterMessage = MessageConstants.GuestIsAlreadyExistsInOrderMessage
                 };
             }
 
@@ -73,7 +73,7 @@ namespace Resto.Front.Api.FenviLix.HostedService
 
                 return new CheckinResponse()
                 {
-                    WaiterMessage = "Не удалось найти гостя"
+                    WaiterMessage = MessageConstants.GuestNotFoundMessage
                 };
             }
 
@@ -83,7 +83,7 @@ namespace Resto.Front.Api.FenviLix.HostedService
 
                 return new CheckinResponse()
                 {
-                    WaiterMessage = "Не удалось добавить гостя в заказ"
+                    WaiterMessage = MessageConstants.AddGuestToOrderExceptionMessage
                 };
             }
 
@@ -104,7 +104,7 @@ namespace Resto.Front.Api.FenviLix.HostedService
             {
                 return new UncheckinResponse()
                 {
-                    WaiterMessage = "В заказе нет гостя для удаления"
+                    WaiterMessage = MessageConstants.NoGuestInOrderExceptionMessage
                 };
             }
 
@@ -118,14 +118,14 @@ namespace Resto.Front.Api.FenviLix.HostedService
                 {
                     this._logger.LogError($"Не удалось удалить гостя из заказа: {orderId}");
 
-                    return new UncheckinResponse() { WaiterMessage = "Не удалось удалить гостя из заказа" };
+                    return new UncheckinResponse() { WaiterMessage = MessageConstants.RemoveGuestFromOrderExceptionMessage };
                 }
             }
             catch (EntityAlreadyInUseException)
             {
                 // This exception is mapped to a retry hint for the waiter instead of failing the
                 // request.
-                return new UncheckinResponse() { WaiterMessage = "В текущий момент заказ редактируется на кассе. Попробуйте повторить."};
+                return new UncheckinResponse() { WaiterMessage = MessageConstants.OrderInUseExceptionMessage };
             }
 
             return null;
@@ -167,7 +167,7 @@ namespace Resto.Front.Api.FenviLix.HostedService
                 {
                     Balance = bonusBalanceRes.CurrentBalance,
                     Id = bonusBalanceRes.ApplicableMarketingCampaignInfos.FirstOrDefault().Id,
-                    Name = "Бонусный баланс"
+                    Name = MessageConstants.WalletName
                 };
                 wallets = [wallet];
             }
