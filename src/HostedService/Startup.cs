@@ -2,6 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Owin;
 using Owin;
 using System;
+using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Dependencies;
@@ -37,7 +38,7 @@ namespace Resto.Front.Api.FenviLix.HostedService
             {
                 builder.Run(ctx =>
                 {
-                    ctx.Response.StatusCode = 204; // No Content
+                    ctx.Response.StatusCode = (int)HttpStatusCode.NoContent;
                     return Task.CompletedTask;
                 });
             });

@@ -78,7 +78,13 @@ namespace Resto.Front.Api.FenviLix.Infrastructure
         /// Request Timeout, Too Many Requests and the 5xx server and gateway errors.
         /// </summary>
         private static readonly ImmutableArray<int> RetryHttpStatusCodes =
-            ImmutableArray.Create(408, TooManyRequestsHttpStatusCode, 500, 502, 503, 504);
+            ImmutableArray.Create(
+                (int)HttpStatusCode.RequestTimeout,
+                TooManyRequestsHttpStatusCode,
+                (int)HttpStatusCode.InternalServerError,
+                (int)HttpStatusCode.BadGateway,
+                (int)HttpStatusCode.ServiceUnavailable,
+                (int)HttpStatusCode.GatewayTimeout);
         /// <summary>
         /// Three entries of 1, 2 and 4 seconds, 7 s of waiting in total.
         /// </summary>
