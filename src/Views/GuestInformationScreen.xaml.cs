@@ -227,10 +227,10 @@ namespace Resto.Front.Api.FenviLix.Views
                 // plugin context for a current IViewManager. If that lookup returns null, the
                 // comment stays null and the guest's comment is left unchanged. An exception
                 // thrown by the second call is not caught here.
-                var myView = _pluginContextService.GetService(typeof(IViewManager));
-                if (myView != null)
+                var viewManager = _pluginContextService.GetService(typeof(IViewManager));
+                if (viewManager != null)
                 {
-                    comment = ((IViewManager)myView).ShowKeyboard("Редактирование комментария", GuestComment, true, Int32.MaxValue);
+                    comment = ((IViewManager)viewManager).ShowKeyboard("Редактирование комментария", GuestComment, true, Int32.MaxValue);
                 }
             }
             finally

@@ -68,12 +68,12 @@ namespace Resto.Front.Api.FenviLix.Views.ViewManagers
 
         public PhoneSearchScreenResult LoadPhoneSearchScreenWindow(PhoneSearchScreenSettings phoneSearchScreenSettings)
         {
-            var windowResult = CreateWindowInUiThread<PhoneSearchScreen>(() => new PhoneSearchScreen(phoneSearchScreenSettings));
+            var phoneSearchScreen = CreateWindowInUiThread<PhoneSearchScreen>(() => new PhoneSearchScreen(phoneSearchScreenSettings));
 
-            RemoveWindowFromListIfRequired(windowResult);
+            RemoveWindowFromListIfRequired(phoneSearchScreen);
             return new PhoneSearchScreenResult
             {
-                ActionResult = windowResult.Result, SelectedGuest = windowResult.SelectedGuest
+                ActionResult = phoneSearchScreen.Result, SelectedGuest = phoneSearchScreen.SelectedGuest
             };
         }
 
@@ -132,15 +132,15 @@ namespace Resto.Front.Api.FenviLix.Views.ViewManagers
                 return null;
             }
                     
-            var guestinformationScreen = CreateWindowInUiThread(() =>
+            var guestInformationScreen = CreateWindowInUiThread(() =>
                 new GuestInformationScreen(guestInfo, canAddGuest, viewManager, this, _pluginContextService));
 
             // This runs after the modal window has closed, so the comment saved is the one the
             // cashier left on exit.
-            await _engine.UpdateGuestCommentAsync(guestInfo, guestinformationScreen.GuestComment);
+            await _engine.UpdateGuestCommentAsync(guestInfo, guestInformationScreen.GuestComment);
 
-            RemoveWindowFromListIfRequired(guestinformationScreen);
-            return guestinformationScreen;
+            RemoveWindowFromListIfRequired(guestInformationScreen);
+            return guestInformationScreen;
         }
 
         public async System.Threading.Tasks.Task<bool> ShowShouldBindGuestWindowAsync(
