@@ -12,9 +12,7 @@ internal class RewardCanBeSelectedConverter : IMultiValueConverter
     {
         // The nearest ItemsControl ancestor is the inner reward list, whose DataContext is the
         // campaign.
-        var target = values[0];
-
-        if (target is not MarketingCampaignRewardInfo marketingInfo)
+        if (values[0] is not MarketingCampaignRewardInfo marketingInfo)
         {
             // Without campaign data the button stays enabled.
             return true;
